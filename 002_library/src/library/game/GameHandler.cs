@@ -4,7 +4,6 @@ using library.render;
 using library.sys;
 using library.game;
 using UnityEngine;
-using library.persistence;
 
 namespace library.game
 {

@@ -223,9 +223,8 @@ namespace library.render
 			int decimalPlace = number.LastIndexOf(".");
 			if (decimalPlace == -1) {
 				number += ".";
-				while (places > 0) {
+				for (int p = places; p > 0; p--) {
 					number += "0";
-					places--;
 				}
 			} else if (number.Length > decimalPlace + places + 1) {
 				number = number.Substring(0, decimalPlace + places + 1);

@@ -1,0 +1,17 @@
+using System;
+
+namespace library.io
+{
+	/* one request to the server and its response */
+	public interface IConnector
+	{
+		void setRequest(byte[] data);
+		void send();
+		byte[] readResponse();
+		void close();
+		CommState status();
+		Exception errorObject();
+		void setMetaData(string key, string val);
+		string getMetaData(string key);
+	}
+}

@@ -1,0 +1,7 @@
+namespace library.sys
+{
+	public interface IEventListener
+	{
+		bool handleEvent(string name, string data);
+	}
+}
