@@ -6,6 +6,10 @@ using library.game;
 using library.render;
 using library.sys;
 using library.util;
+using game.reels;
+using pumpkin.display;
+using pumpkin.events;
+using pumpkin.text;
 using UnityEngine;
 
 namespace game
@@ -240,6 +244,11 @@ namespace game
 			this.eventManger.setGameId(EventManager.GameID.LorlabexMergedShadow);
 
             audio = Camera.main.GetComponent<AudioSource>();
+			stage = Stage.instance;
+			foreach (string type in new string[] { MouseEvent.CLICK, MouseEvent.MOUSE_DOWN, MouseEvent.MOUSE_UP, MouseEvent.MOUSE_OVER, MouseEvent.MOUSE_OUT })
+			{
+				stage.addEventListener(type, onMouseEvent);
+			}
 			setState(STATE_INIT);
 		}
 
@@ -276,10 +285,14 @@ namespace game
 
 					break;
 				case STATE_MENU:
-
+					openLobby();
 					break;
 				case STATE_GAMELOAD:
 					stateStartTime = ((int)PDTime.getTime(PDTime.TIME_MILLISECONDS));
+					loadingProgress = assets.getLibraryMc("loading_bar", "ui-mainv2");
+					loadingProgress.name = "loading_bar";
+					loadingProgress.gotoAndStop(1);
+					stage.addChild(loadingProgress);
 					break;
 				case STATE_PLAY:
 
@@ -357,9 +370,23 @@ namespace game
 					break;
 				case STATE_GAMELOAD:
 					GameHandler.errorLocation = "World.tick.gameload";
+					game = new ReelGame(selectedGame, comms, this, getGameState("game" + selectedGame), stage, audio);
+					game.init();
+					setState(STATE_PLAY);
 					break;
 				case STATE_PLAY:
-
+					game.tick();
+					if (loadingProgress != null && game.getState() != BaseReelGame.STATE_LOADING)
+					{
+						stage.removeChild(loadingProgress);
+						loadingProgress = null;
+					}
+					if (windows.ContainsKey("controls"))
+					{
+						Dictionary<string, object> param = new Dictionary<string, object>();
+						game.updateUI(param, "controls");
+						applyParameters(windows["controls"], param);
+					}
 					break;
 				case STATE_ERROR:
 
@@ -977,6 +1004,261 @@ namespace game
 
 		public void paint()
 		{
+			if (state == STATE_PLAY)
+			{
+				game.paint();
+			}
+		}
+
+		/*
+		 * windows
+		 */
+
+		/*
+		 * messages waiting for the game to show them, one at a time
+		 */
+		public List<Dictionary<string, object>> messageQueue = new List<Dictionary<string, object>>();
+
+		/*
+		 * path of the button held down in a window, null when none
+		 */
+		public string buttonDown;
+
+		/*
+		 * loading bar shown while a game loads, frames 1..101
+		 */
+		public MovieClip loadingProgress;
+
+		protected Stage stage;
+		protected BaseReelGame game;
+		protected Dictionary<string, MovieClip> windows = new Dictionary<string, MovieClip>();
+		protected Dictionary<string, object> popupMessage;
+		protected string messageWindow;
+		protected bool messageQuits;
+		protected bool soundPlaying;
+		protected string bonusWindow;
+
+		protected void openLobby()
+		{
+			MovieClip lobby = createWindow("lobby", false, "ui-mainv2", "prefabs/");
+			Dictionary<string, object> param = new Dictionary<string, object>();
+			for (int i = 1; i < GAME_NAME.Length; i++)
+			{
+				param["game_" + i + ".text"] = GAME_NAME[i];
+			}
+			applyParameters(lobby, param);
+		}
+
+		/*
+		 * loads a window from its library and puts it on the stage, replacing one of the same name
+		 */
+		public MovieClip createWindow(string name, bool modal, string domain, string path)
+		{
+			closeWindow(name);
+			MovieClip window = assets.getLibraryMc(name, domain);
+			window.name = name;
+			stage.addChild(window);
+			windows[name] = window;
+
+			Dictionary<string, object> param = new Dictionary<string, object>();
+			if (name == "controls")
+			{
+				game.createUI(param, name);
+			}
+			else if (popupMessage != null)
+			{
+				foreach (KeyValuePair<string, string> text in (Dictionary<string, string>)popupMessage["params"])
+				{
+					param[text.Key] = text.Value;
+				}
+				messageWindow = name;
+				popupMessage = null;
+			}
+			applyParameters(window, param);
+			return window;
+		}
+
+		protected void closeWindow(string name)
+		{
+			if (windows.ContainsKey(name))
+			{
+				stage.removeChild(windows[name]);
+				windows.Remove(name);
+			}
+		}
+
+		/*
+		 * each key is a dot path below the clip: a bool sets visible, a string the text, an int x
+		 */
+		public void applyParameters(MovieClip clip, Dictionary<string, object> param)
+		{
+			foreach (KeyValuePair<string, object> pair in param)
+			{
+				DisplayObject target = clip;
+				foreach (string part in pair.Key.Split('.'))
+				{
+					target = target == null ? null : target.getChildByName(part);
+				}
+				if (target == null)
+				{
+					continue;
+				}
+				object value = pair.Value is Holder ? ((Holder)pair.Value).get() : pair.Value;
+				if (value is bool)
+				{
+					target.visible = (bool)value;
+				}
+				else if (value is string && target is TextField)
+				{
+					((TextField)target).text = (string)value;
+				}
+				else if (value is int)
+				{
+					target.x = (int)value;
+				}
+			}
+		}
+
+		/*
+		 * the texts of the next popup
+		 */
+		public void setPopupMessage(Dictionary<string, object> msg)
+		{
+			popupMessage = msg;
+		}
+
+		public void loadMessageWindow(string text, bool quit, string button)
+		{
+			MovieClip window = createWindow("popup_message", false, "ui-mainv2", "prefabs/");
+			Dictionary<string, object> param = new Dictionary<string, object>();
+			param["text"] = text;
+			param["button.text"] = button;
+			applyParameters(window, param);
+			messageQuits = quit;
+		}
+
+		public void createBonusWindow(string domain)
+		{
+			bonusWindow = "bonus_window";
+			createWindow(bonusWindow, false, domain, "prefabs/");
+		}
+
+		public void clearBonusWindow()
+		{
+			closeWindow(bonusWindow);
+		}
+
+		public void setScreenResolution(int width, int height, bool fullscreen)
+		{
+			Screen.SetResolution(width, height, fullscreen);
+		}
+
+		public bool getSoundPlaying()
+		{
+			return soundPlaying;
+		}
+
+		public void setSoundPlay(bool play)
+		{
+			soundPlaying = play;
+		}
+
+		public int getGameMode()
+		{
+			return gameMode;
+		}
+
+		/*
+		 * mouse events from the stage, resolved to the window they land in and the button's dot
+		 * path inside it (null on the window itself)
+		 */
+		protected void onMouseEvent(CEvent e)
+		{
+			string path = null;
+			DisplayObject window = e.target;
+			while (window != null && window.parent != stage)
+			{
+				path = path == null ? window.name : window.name + "." + path;
+				window = window.parent;
+			}
+			string name = window != null && windows.ContainsKey(window.name) && windows[window.name] == window ? window.name : null;
+			switch (e.type)
+			{
+				case MouseEvent.MOUSE_OVER:
+				case MouseEvent.MOUSE_OUT:
+					if (name == "controls")
+					{
+						string hovered = e.type == MouseEvent.MOUSE_OVER ? path : null;
+						game.hoverControls(hovered, name);
+						game.buttonHover(hovered, name);
+					}
+					break;
+				case MouseEvent.MOUSE_DOWN:
+					buttonDown = path;
+					break;
+				case MouseEvent.MOUSE_UP:
+					buttonDown = null;
+					break;
+				case MouseEvent.CLICK:
+					handleClick(path, name);
+					break;
+			}
+		}
+
+		protected void handleClick(string path, string window)
+		{
+			if (window == "lobby" && path != null && path.StartsWith("game_"))
+			{
+				closeWindow("lobby");
+				selectedGame = int.Parse(path.Substring("game_".Length));
+				setState(STATE_GAMELOAD);
+			}
+			else if (window == "lobby" && path == "bonus" && canCollectBonus())
+			{
+				collectBonus();
+			}
+			else if (window == "controls" && path == "hud.lobby")
+			{
+				game.shutdown();
+				game = null;
+				stage.removeAllChildren();
+				windows.Clear();
+				if (!comms.working())
+				{
+					ReCalledLoadOnComms();
+				}
+				setState(STATE_MENU);
+			}
+			else if (window == "controls" && path != null)
+			{
+				game.handleControls(path, window);
+			}
+			else if (window == "popup_message" && path == "button")
+			{
+				closeWindow(window);
+				if (messageQuits)
+				{
+					Application.Quit();
+				}
+			}
+			else if (window != null && window.StartsWith("popup_") && path == "close")
+			{
+				closeWindow(window);
+				if (window == messageWindow)
+				{
+					messageWindow = null;
+					game.clearLastMessage();
+					if (window == "popup_levelup")
+					{
+						giveLevelReward(getLevel());
+						game.maxBetChanged();
+					}
+				}
+			}
+			else if (game != null && (window == null || window == "controls"))
+			{
+				game.ClickToHideTables();
+			}
 		}
 
 		private class TempAlert : IEventListener

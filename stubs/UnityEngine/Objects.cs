@@ -272,7 +272,8 @@ namespace UnityEngine
 				}
 				catch (TargetInvocationException e)
 				{
-					Debug.LogError(e.InnerException);
+					// one line, as the frame goes on
+					Debug.LogError(e.InnerException.GetType().Name + ": " + e.InnerException.Message + " " + e.InnerException.StackTrace.Split('\n')[0].Trim());
 				}
 			}
 		}

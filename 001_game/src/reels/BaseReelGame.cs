@@ -4,21 +4,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using pumpkin;
-using pumpkin.events;
 using pumpkin.text;
 using pumpkin.display;
-using pumpkin.geom;
 using pumpkin.swf;
 using pumpkin.tweener;
-using pumpkin.ui;
-using pumpkin.ui.controllers;
-using pumpkin.ui.interfaces;
-using pumpkin.managers;
-using pumpkin.physics;
-using pumpkin.data;
-using pumpkin.media;
 using library.game;
-using library.net;
 using library.render;
 using library.sys;
 using library.util;
@@ -100,7 +90,7 @@ namespace game.reels
 		private Stage stage;
 		private DisplayObjectContainer ui;
 		private AudioSource audio;
-		protected WorldController world;
+		protected World world;
 
 
 		protected int oldState;
@@ -257,7 +247,7 @@ namespace game.reels
 		private float contextEase = 681f;
 		private int betCoins = 99;
 
-		public BaseReelGame(Comms comms, WorldController world, string state, Stage stage, AudioSource audio)
+		public BaseReelGame(Comms comms, World world, string state, Stage stage, AudioSource audio)
 		{
 			this.comms = comms;
 

@@ -1,0 +1,9 @@
+namespace game
+{
+	/**
+	 * the game's purchases
+	 */
+	public class MontezumaPurchaseManager : PurchaseManager
+	{
+	}
+}
