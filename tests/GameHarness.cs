@@ -131,14 +131,49 @@ namespace tests
 			Input.setButton("Jump", false);
 		}
 
+		/* a dot path of names from the stage, looking through unnamed containers as the player does */
 		public DisplayObject find(string path)
 		{
 			DisplayObject node = Stage.instance;
 			foreach (string part in path.Split('.'))
 			{
-				node = node == null ? null : node.getChildByName(part);
+				node = child(node as DisplayObjectContainer, part);
 			}
 			return node;
+		}
+
+		private static DisplayObject child(DisplayObjectContainer container, string name)
+		{
+			for (int i = 0; container != null && i < container.numChildren; i++)
+			{
+				DisplayObject c = container.getChildAt(i);
+				DisplayObject found = c.name == name ? c : c.name == null ? child(c as DisplayObjectContainer, name) : null;
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		public bool visible(string path)
+		{
+			return find(path).visible;
+		}
+
+		/* the names of every object below the container */
+		public static List<string> names(DisplayObjectContainer node)
+		{
+			List<string> list = new List<string>();
+			for (int i = 0; i < node.numChildren; i++)
+			{
+				list.Add(node.getChildAt(i).name);
+				if (node.getChildAt(i) is DisplayObjectContainer)
+				{
+					list.AddRange(names((DisplayObjectContainer)node.getChildAt(i)));
+				}
+			}
+			return list;
 		}
 
 		public string text(string path)

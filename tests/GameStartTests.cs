@@ -65,7 +65,7 @@ namespace tests
 				run.until(() => game.getState() == BaseReelGame.STATE_DISPLAY_WINLINES);
 				Assert.Equal(100000 - 25 + 300, run.world.getBalance());
 				Assert.Contains("\"game1\"", run.readPlayer());
-				Assert.Contains("symbol_4_static", string.Join(",", names(run)));
+				Assert.Contains("symbol_4_static", GameRun.names(pumpkin.display.Stage.instance));
 			}
 		}
 
@@ -100,25 +100,6 @@ namespace tests
 				Assert.Contains("changing state from STATE_SPINUP to STATE_SPINNING", output);
 				Assert.Contains("inventory: Coins = 99975 (reel spinning)", output);
 				Assert.Contains("  controls", output);
-			}
-		}
-
-		private static List<string> names(GameRun run)
-		{
-			List<string> list = new List<string>();
-			collect(pumpkin.display.Stage.instance, list);
-			return list;
-		}
-
-		private static void collect(pumpkin.display.DisplayObjectContainer node, List<string> list)
-		{
-			for (int i = 0; i < node.numChildren; i++)
-			{
-				list.Add(node.getChildAt(i).name);
-				if (node.getChildAt(i) is pumpkin.display.DisplayObjectContainer)
-				{
-					collect((pumpkin.display.DisplayObjectContainer)node.getChildAt(i), list);
-				}
 			}
 		}
 	}

@@ -1088,10 +1088,15 @@ namespace game
 		}
 
 		/*
-		 * each key is a dot path below the clip: a bool sets visible, a string the text, an int x
+		 * each key is a dot path below the clip: a bool sets visible, a string the text, an int x;
+		 * a clip of the game's that gets its parameters here takes input as a window
 		 */
 		public void applyParameters(MovieClip clip, Dictionary<string, object> param)
 		{
+			if (!windows.ContainsKey(clip.name))
+			{
+				windows[clip.name] = clip;
+			}
 			foreach (KeyValuePair<string, object> pair in param)
 			{
 				DisplayObject target = clip;
@@ -1176,12 +1181,12 @@ namespace game
 		{
 			string path = null;
 			DisplayObject window = e.target;
-			while (window != null && window.parent != stage)
+			while (window != null && !windows.ContainsValue(window as MovieClip))
 			{
 				path = path == null ? window.name : window.name + "." + path;
 				window = window.parent;
 			}
-			string name = window != null && windows.ContainsKey(window.name) && windows[window.name] == window ? window.name : null;
+			string name = window == null ? null : window.name;
 			switch (e.type)
 			{
 				case MouseEvent.MOUSE_OVER:
@@ -1229,7 +1234,7 @@ namespace game
 				}
 				setState(STATE_MENU);
 			}
-			else if (window == "controls" && path != null)
+			else if (game != null && window != null && !window.StartsWith("popup_") && path != null)
 			{
 				game.handleControls(path, window);
 			}
@@ -1255,7 +1260,7 @@ namespace game
 					}
 				}
 			}
-			else if (game != null && (window == null || window == "controls"))
+			else if (game != null && (window == null || path == null))
 			{
 				game.ClickToHideTables();
 			}

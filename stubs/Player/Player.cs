@@ -245,15 +245,29 @@ namespace player
 			}
 		}
 
-		/* a dot path of names from the stage */
+		/* a dot path of names from the stage; unnamed containers are looked through */
 		private static DisplayObject find(string path)
 		{
 			DisplayObject obj = Stage.instance;
 			foreach (string name in path.Split('.'))
 			{
-				obj = obj == null || name.Length == 0 ? null : obj.getChildByName(name);
+				obj = obj == null || name.Length == 0 ? null : child(obj as DisplayObjectContainer, name);
 			}
 			return obj == Stage.instance ? null : obj;
+		}
+
+		private static DisplayObject child(DisplayObjectContainer container, string name)
+		{
+			for (int i = 0; container != null && i < container.numChildren; i++)
+			{
+				DisplayObject c = container.getChildAt(i);
+				DisplayObject found = c.name == name ? c : c.name == null ? child(c as DisplayObjectContainer, name) : null;
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
 		}
 
 		/* one line per object; the children of a hidden object are left out */

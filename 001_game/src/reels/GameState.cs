@@ -13,6 +13,8 @@ namespace game.reels
 		public const int FREESPIN_MODE = 1;
 		public const int BONUS_MODE = 2;
 
+		private const int REELS = 5;
+
 		protected int gameId;
 		protected Dictionary<string, object> data = new Dictionary<string, object>();
 
@@ -62,6 +64,7 @@ namespace game.reels
 			return getBetPerLine() * getLineBets();
 		}
 
+		/* before the first spin each reel is an empty column, which the game fills from its fake strip */
 		public int[][] getReelSymbols(bool freespin)
 		{
 			List<int[]> reels = new List<int[]>();
@@ -71,6 +74,10 @@ namespace game.reels
 				{
 					reels.Add(toInts(column));
 				}
+			}
+			while (reels.Count < REELS)
+			{
+				reels.Add(new int[0]);
 			}
 			return reels.ToArray();
 		}
