@@ -115,6 +115,7 @@ namespace tests
 				run.until(() => run.find("popup_outofcoins") != null);
 				Assert.Equal(10, run.world.getBalance());
 				Assert.Equal("", run.text("controls.spinautostop_block.ac_block.auto_count"));
+				Assert.Equal(1, TrackingStore.getCounter("challenge_val_auto_1"));
 			}
 		}
 

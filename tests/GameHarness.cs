@@ -21,9 +21,9 @@ namespace tests
 			return game;
 		}
 
-		public int getWorldState()
+		public bool commsWorking()
 		{
-			return state;
+			return comms.working();
 		}
 	}
 
@@ -38,6 +38,7 @@ namespace tests
 		public string dir = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"));
 		public string playerFile;
 		public TestWorld world;
+		public GoogleAnalyticsV3 analytics;
 		private Process server;
 
 		public GameRun(string outcomes = null, string player = null)
@@ -67,6 +68,7 @@ namespace tests
 			Application.quitRequested = false;
 			GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(AudioSource));
 			camera.tag = "MainCamera";
+			analytics = new GameObject("analytics").AddComponent<GoogleAnalyticsV3>();
 		}
 
 		/* the world as the start component makes it, loaded to the lobby */
@@ -122,6 +124,12 @@ namespace tests
 			click("lobby.game_" + id);
 			until(() => world.getGame() != null && world.getGame().getState() == BaseReelGame.STATE_IDLE);
 			return world.getGame();
+		}
+
+		/* the analytics events logged so far, one string */
+		public string events()
+		{
+			return string.Join("\n", analytics.loggedEvents);
 		}
 
 		public void pressJump()

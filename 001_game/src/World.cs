@@ -1234,6 +1234,10 @@ namespace game
 				}
 				setState(STATE_MENU);
 			}
+			else if (window != null && window == bonusWindow && path != null && path.StartsWith("pick_"))
+			{
+				game.setBonusPicked(true);
+			}
 			else if (game != null && window != null && !window.StartsWith("popup_") && path != null)
 			{
 				game.handleControls(path, window);

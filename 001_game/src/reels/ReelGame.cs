@@ -56,6 +56,22 @@ namespace game.reels
 			turboMode = TrackingStore.getBool(assetPrefix + "_turbo");
 		}
 
+		/* the lines overview stays up as long as one win line does */
+		protected override bool stateWaitOver()
+		{
+			if (state == STATE_DISPLAY_SPAGETTI)
+			{
+				return timeInState() > 2000;
+			}
+			return base.stateWaitOver();
+		}
+
+		/* the bonus round waits for the player's pick in the bonus window */
+		protected override bool moreItemsToPick()
+		{
+			return !getBonusPicked();
+		}
+
 		protected override void updateReelDisplay()
 		{
 			displaySymbols(currentGameState.getReelSymbols(displayingFreeSpin), reelOffsets, reelDisplayMode, reelOriginX, reelOriginY, reelWidth, reelHeight);
