@@ -139,29 +139,10 @@ namespace tests
 			Input.setButton("Jump", false);
 		}
 
-		/* a dot path of names from the stage, looking through unnamed containers as the player does */
+		/* a dot path of names from the stage, found as the player finds it */
 		public DisplayObject find(string path)
 		{
-			DisplayObject node = Stage.instance;
-			foreach (string part in path.Split('.'))
-			{
-				node = child(node as DisplayObjectContainer, part);
-			}
-			return node;
-		}
-
-		private static DisplayObject child(DisplayObjectContainer container, string name)
-		{
-			for (int i = 0; container != null && i < container.numChildren; i++)
-			{
-				DisplayObject c = container.getChildAt(i);
-				DisplayObject found = c.name == name ? c : c.name == null ? child(c as DisplayObjectContainer, name) : null;
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
+			return player.Player.find(path);
 		}
 
 		public bool visible(string path)

@@ -246,7 +246,7 @@ namespace player
 		}
 
 		/* a dot path of names from the stage; unnamed containers are looked through */
-		private static DisplayObject find(string path)
+		public static DisplayObject find(string path)
 		{
 			DisplayObject obj = Stage.instance;
 			foreach (string name in path.Split('.'))

@@ -8,11 +8,11 @@ namespace game.reels
 		public abstract object get();
 	}
 
-	public class i<T> : Holder
+	public class Holder<T> : Holder
 	{
 		private T value;
 
-		public i(T value)
+		public Holder(T value)
 		{
 			this.value = value;
 		}
@@ -23,63 +23,38 @@ namespace game.reels
 		}
 	}
 
-	public class o<T> : Holder
+	public class i<T> : Holder<T>
 	{
-		private T value;
-
-		public o(T value)
+		public i(T value) : base(value)
 		{
-			this.value = value;
-		}
-
-		public override object get()
-		{
-			return value;
 		}
 	}
 
-	public class p<T> : Holder
+	public class o<T> : Holder<T>
 	{
-		private T value;
-
-		public p(T value)
+		public o(T value) : base(value)
 		{
-			this.value = value;
-		}
-
-		public override object get()
-		{
-			return value;
 		}
 	}
 
-	public class q<T> : Holder
+	public class p<T> : Holder<T>
 	{
-		private T value;
-
-		public q(T value)
+		public p(T value) : base(value)
 		{
-			this.value = value;
-		}
-
-		public override object get()
-		{
-			return value;
 		}
 	}
 
-	public class j<T> : Holder
+	public class q<T> : Holder<T>
 	{
-		private T value;
-
-		public j(T value)
+		public q(T value) : base(value)
 		{
-			this.value = value;
 		}
+	}
 
-		public override object get()
+	public class j<T> : Holder<T>
+	{
+		public j(T value) : base(value)
 		{
-			return value;
 		}
 	}
 }
