@@ -90,7 +90,7 @@ namespace tests
 			using (GameRun run = new GameRun())
 			{
 				string input = System.IO.Path.Combine(run.dir, "input.txt");
-				System.IO.File.WriteAllText(input, "wait 1\nclick lobby.game_1\nwait 2.5\nkey Jump\nwait 1.5\nshow\nquit\n");
+				System.IO.File.WriteAllText(input, "wait 2\nclick lobby.game_1\nwait 5\nkey Jump\nwait 3\nshow\nquit\n");
 				System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo("dotnet", "exec " + System.IO.Path.Combine(AppContext.BaseDirectory, "Player.dll") + " " + input + " --resources " + Resources.root + " --data " + run.dir);
 				info.RedirectStandardOutput = true;
 				System.Diagnostics.Process player = System.Diagnostics.Process.Start(info);

@@ -170,8 +170,7 @@ public class AdProviderManager
     /// has an order to use until the response is read.
     /// </summary>
     protected static void initAdProviders(){
-        string priolist = "http://ads-settings-live.example/settings.json";
-        prioWWW = new UnityEngine.WWW(priolist);
+        prioWWW = new UnityEngine.WWW(priorityListUrl);
         buildProvidersList();
         // Each provider is started only when every setting it needs is non-null. A missing one
         // leaves that provider's availability flags at their initial values.
@@ -324,6 +323,11 @@ public class AdProviderManager
     protected static RewardAdShownCallbackFctn rewardAdCompleteCallback;
 
     protected static WWW prioWWW;
+
+    /// <summary>
+    /// Where initAdProviders requests the priority list; a subclass may point it elsewhere.
+    /// </summary>
+    protected static string priorityListUrl = "http://ads-settings-live.example/settings.json";
 
     
     /************************************************

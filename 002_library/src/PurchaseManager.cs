@@ -426,6 +426,7 @@ public class PurchaseManager
 			{
 				for(int i = 0; i < productData.Count; i++)
 				{
+					if(productData[i].productId != sku) continue;
 					switch(platform)
 					{
 						case IAPPlatform.AMAZON:

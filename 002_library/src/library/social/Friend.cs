@@ -366,7 +366,7 @@ namespace library.social
 		 */
 		public void markInvited()
 		{
-			timeInvitedVal = (int)GameHandler.getWallTime(true);
+			timeInvitedVal = (int)GameHandler.getWallTime(false);
 			TrackingStore.setCounter("last_invite", (int)GameHandler.getWallTime(false));
 		}
 		
