@@ -51,6 +51,21 @@ namespace tests
 			}
 		}
 
+		[Theory]
+		[InlineData(3610, 5000 + 25000)]
+		[InlineData(3500, 5000)]
+		public void lobbyBonusPaysAnHourAfterTheLastOne(int ago, int coins)
+		{
+			long t = now();
+			string player = "{\"tracking\":{\"playsessions\":2,\"item_1\":5000,\"bonus_time\":" + (t - ago) + "},\"data\":{},\"created\":" + (t - 60) + ",\"active\":" + (t - 60) + ",\"progressive\":1000000}";
+			using (GameRun run = new GameRun(null, player))
+			{
+				run.start();
+				run.click("lobby.bonus");
+				Assert.Equal(coins, Inventory.getCount(COINS));
+			}
+		}
+
 		[Fact]
 		public void spinTakesTheBetAndSetsTheServersBalance()
 		{

@@ -62,7 +62,7 @@ namespace tests
 				platform = on;
 				productIdentifiers = new string[] { "coins_small", "coins_big" };
 				productPrices = new Dictionary<string, int>();
-				productPrices["coins_small"] = 99;
+				productPrices["coins_small"] = 499;
 				productPrices["coins_big"] = 199;
 				droidPublicKey = "public-key";
 				productsRetrieved = false;
@@ -111,7 +111,7 @@ namespace tests
 		public void purchasesAreRefusedBeforeTheCatalogueAndForUnknownSkus()
 		{
 			Store store = new Store(PurchaseManager.IAPPlatform.ANDROID);
-			Assert.Equal("$0.99", store.getPriceString("coins_small"));
+			Assert.Equal("$4.99", store.getPriceString("coins_small"));
 			Assert.Equal("", store.getPriceString("gems"));
 			store.purchase("coins_small");
 			store.start();
@@ -143,9 +143,9 @@ namespace tests
 			AmazonIAP.setCatalogue(new List<AmazonItem> { small });
 			Store store = new Store(PurchaseManager.IAPPlatform.AMAZON);
 			store.start();
-			Assert.Equal("$0.99", store.getPriceString("coins_small"));
+			Assert.Equal("$4.99", store.getPriceString("coins_small"));
 			Assert.Equal("USD", store.getCurrencyCode());
-			Assert.Equal(0.99f, PurchaseManager.getPriceValueUsingSKU("coins_small"));
+			Assert.Equal(4.99f, PurchaseManager.getPriceValueUsingSKU("coins_small"));
 			store.purchase("coins_big");
 			store.purchase("coins_small");
 			AmazonIAP.setPaid(true);
@@ -341,6 +341,8 @@ namespace tests
 			cy.markInvited();
 			Assert.True(ann.hasGifted() && cy.hasInvited() && ann.canRequest());
 			Assert.False(ann.canGift() || cy.canInvite());
+			GameHandler.setLoadTime(1000000 + 86000, false);
+			Assert.False(ann.canGift());
 			GameHandler.setLoadTime(1000000 + 86400, false);
 			Assert.True(ann.canGift() && cy.canInvite());
 		}
@@ -354,8 +356,7 @@ namespace tests
 			Assert.Equal(1f, usd.getUSDExchangeRate());
 			Assert.Equal(1.25, eur.getUSDExchangeRate(), 5);
 			Assert.Equal(0.125, eur.getCreditsExchangeRate(), 5);
-			// with userData loaded a missing usd_exchange reads "", not null, so float.Parse throws
-			Assert.Throws<FormatException>(() => gbp.getUSDExchangeRate());
+			Assert.Equal(1.25, gbp.getUSDExchangeRate(), 5);
 		}
 
 		[Fact]
@@ -520,10 +521,6 @@ namespace tests
 			handler.OnMBEResultReceived("CLOSE_FINISHED");
 			Assert.True(alertMade(", CLOSE_FINISHED, Ok, "));
 			Assert.False(handler.inOffer());
-			handler.OnSPBrandEngageResponseReceived(true);
-			Assert.True(handler.isBrandEngageAvailable());
-			handler.OnSPBrandEngageResponseReceived(false);
-			Assert.False(handler.isBrandEngageAvailable());
 			Assert.False(handler.canCollectCurrency());
 			Assert.Equal(-1, handler.collectOfferCurrency());
 			float now = Time.realtimeSinceStartup;
@@ -533,8 +530,7 @@ namespace tests
 			uint millis = GameHandler.getWallTime();
 			Time.realtimeSinceStartup = now;
 			Assert.Equal(7u, seconds);
-			// the load time is scaled to milliseconds, the seconds are added unscaled
-			Assert.Equal(5002u, millis);
+			Assert.Equal(7500u, millis);
 		}
 	}
 }

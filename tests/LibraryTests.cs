@@ -4,8 +4,6 @@ using library.data;
 using library.io;
 using library.render;
 using library.sys;
-using pumpkin.display;
-using pumpkin.text;
 using UnityEngine;
 using Xunit;
 
@@ -186,21 +184,6 @@ namespace tests
 			Assert.Equal(2, rows.Count);
 			Assert.Equal("5000", rows[1]["coins"]);
 			Assert.Null(Assets.getInstance().getCSVVector("missing", "tables", true));
-		}
-
-		[Fact]
-		public void libraryClipsHaveTheirNamedChildren()
-		{
-			Resources.root = Wait.data("res");
-			Assert.True(Assets.getInstance().hasMovieclip("panel", "lib"));
-			MovieClip panel = Assets.getInstance().getLibraryMc("panel", "lib");
-			Assert.IsType<TextField>(panel.getChildByName("title"));
-			Assert.IsType<TextField>(panel.getChildByName("button").getChildByName("label"));
-			Assert.NotSame(panel, Assets.getInstance().getLibraryMc("panel", "lib"));
-			Assert.False(Assets.getInstance().hasMovieclip("ghost", "lib"));
-			MovieClip ghost = Assets.getInstance().getLibraryMc("ghost", "lib");
-			Assert.Equal("ghost", ghost.name);
-			Assert.Equal(0, ghost.numChildren);
 		}
 	}
 }

@@ -477,7 +477,7 @@ namespace game
 			//set some tracking values
 			TrackingStore.incrementCounter("playsessions");
 
-			GameHandler.setLoadTime(now);
+			GameHandler.setLoadTime(now, false);
 
 			//game state stuff
 			gameStates = new Dictionary<string, object>();
@@ -554,13 +554,13 @@ namespace game
 		protected int timeToCollectBonus()
 		{
 			int bonusTime = TrackingStore.getCounter("bonus_time");
-			int wallTime = (int)GameHandler.getWallTime();
+			int wallTime = (int)GameHandler.getWallTime(false);
 			return (bonusTime + COINBONUS_TIME) - wallTime;
 		}
 
 		protected int timeToConvertLives()
 		{
-			return (TrackingStore.getCounter("convert_time") + CONVERT_TIME) - (int)GameHandler.getWallTime();
+			return (TrackingStore.getCounter("convert_time") + CONVERT_TIME) - (int)GameHandler.getWallTime(false);
 		}
 
 		protected bool canConvertLives()
@@ -576,7 +576,7 @@ namespace game
 		protected void collectBonus()
 		{
 			increaseBalance(COINBONUS_AMOUNT * BALANCE_CONVERSION, "Collect Bonus");
-			TrackingStore.setCounter("bonus_time", (int)GameHandler.getWallTime());
+			TrackingStore.setCounter("bonus_time", (int)GameHandler.getWallTime(false));
 		}
 
 		/*

@@ -225,7 +225,7 @@ public class PurchaseManager
 				{
 					int cents = productPrices[sku];
 					
-					return "$" + TextUtils.formatNumber(cents/100.0f,2);
+					return "$" + TextUtils.formatNumber(cents/100.0,2);
 				}
 				
 				Debug.Log("Default Prices does not include this SKU: " + sku);
@@ -426,7 +426,10 @@ public class PurchaseManager
 			{
 				for(int i = 0; i < productData.Count; i++)
 				{
-					if(productData[i].productId != sku) continue;
+					if(productData[i].productId != sku)
+					{
+						continue;
+					}
 					switch(platform)
 					{
 						case IAPPlatform.AMAZON:

@@ -239,11 +239,9 @@ namespace library.game
 		{
 			if (asMillis)
 			{
-				// loadTime is scaled to milliseconds but the seconds reading is added unscaled, so
-				// with loadTime 5 and 2.5 s elapsed the result is 5002, not 7500.
-				return (uint) ((float) (loadTime * 1000u) + PDTime.getTime (PDTime.TIME_SECONDS));
+				return (uint) (loadTime * 1000u + PDTime.getTime (PDTime.TIME_MILLISECONDS));
 			}
-			return (uint) ((float) loadTime + PDTime.getTime (PDTime.TIME_SECONDS));
+			return (uint) (loadTime + PDTime.getTime (PDTime.TIME_SECONDS));
 		}
 		
 		

@@ -273,8 +273,7 @@ namespace library.social
 		
 		/// <summary>
 		/// usd_exchange is taken as units per dollar, so 0.8 gives 1.25. currency_exchange is
-		/// divided into 10, so 8 gives 1.25 as well. An empty userData value makes float.Parse
-		/// throw.
+		/// divided into 10, so 8 gives 1.25 as well. An empty value counts as absent.
 		/// </summary>
 		public float getUSDExchangeRate()
 		{
@@ -282,9 +281,9 @@ namespace library.social
 				return 1.0f;
 			} else {
 				string rateString = null;
-				if (getDataValue("usd_exchange") == null)
+				if (string.IsNullOrEmpty(getDataValue("usd_exchange")))
 				{
-					if (getDataValue("currency_exchange") == null)
+					if (string.IsNullOrEmpty(getDataValue("currency_exchange")))
 					{ 
 						return 1.0f;
 					} else
