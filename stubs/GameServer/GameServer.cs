@@ -1,4 +1,4 @@
-/* Stand-in for the game's server (DESIGN.md section 4): answers the client's load, save and spin
+/* Stand-in for the game's server: answers the client's load, save and spin
  * requests on 127.0.0.1, keeps the player in a JSON file and serves scripted spin outcomes. */
 using System;
 using System.IO;

@@ -131,11 +131,8 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1f;
 		public bool mute;
-		public bool isPlaying;
-
 		public void Play()
 		{
-			isPlaying = clip != null;
 		}
 	}
 

@@ -48,11 +48,6 @@ namespace UnityEngine
 			}
 			go.destroyed = true;
 		}
-
-		public static void Destroy(Object obj)
-		{
-			DestroyImmediate(obj);
-		}
 	}
 
 	public class GameObject : Object
@@ -235,11 +230,12 @@ namespace UnityEngine
 			}
 		}
 
-		/* forgets every object, for a new scene */
+		/* forgets every object and restarts the clock, for a new start */
 		public static void reset()
 		{
 			Object.live.Clear();
 			Time.time = 0;
+			Time.realtimeSinceStartup = 0;
 			Time.deltaTime = 0;
 		}
 

@@ -1,7 +1,6 @@
 // Stand-in for the Facebook Audience Network plug-in (FacebookAdsPlugin, BannerPosition).
-// Plain: nothing ever loads. Calls are recorded and printed; a test raises the events.
+// Plain: nothing ever loads. Calls are printed; a test raises the events.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /* only the position the caller uses */
@@ -12,9 +11,6 @@ public enum BannerPosition
 
 public static class FacebookAdsPlugin
 {
-	/* every call made on the plug-in, in order, e.g. "showInterstitialAd()" */
-	public static List<string> calls = new List<string>();
-
 	public static event Action<string> interstitialLoaded;
 	public static event Action<string> interstitialFailed;
 	public static event Action<string> interstitialDisplayed;
@@ -22,7 +18,6 @@ public static class FacebookAdsPlugin
 
 	private static void record(string call)
 	{
-		calls.Add(call);
 		Debug.Log("FacebookAds: " + call);
 	}
 
@@ -41,36 +36,12 @@ public static class FacebookAdsPlugin
 		record("createBannerAd(" + position + ")");
 	}
 
-	/* test-facing: raise each event */
+	/* test-facing: raise the event a test needs */
 	public static void raiseInterstitialLoaded(string message)
 	{
 		if (interstitialLoaded != null)
 		{
 			interstitialLoaded(message);
-		}
-	}
-
-	public static void raiseInterstitialFailed(string message)
-	{
-		if (interstitialFailed != null)
-		{
-			interstitialFailed(message);
-		}
-	}
-
-	public static void raiseInterstitialDisplayed(string message)
-	{
-		if (interstitialDisplayed != null)
-		{
-			interstitialDisplayed(message);
-		}
-	}
-
-	public static void raiseInterstitialDismissed(string message)
-	{
-		if (interstitialDismissed != null)
-		{
-			interstitialDismissed(message);
 		}
 	}
 }

@@ -56,66 +56,10 @@ namespace SponsorPay
 			record("StartBrandEngage()");
 		}
 
-		/* test-facing: raise the events on the one plugin instance */
+		/* test-facing: raise the result event on the one plugin instance */
 		protected static SponsorPayPlugin plugin
 		{
 			get { return SponsorPayPluginMonoBehaviour.PluginInstance; }
-		}
-
-		public static void raiseNativeException(string message)
-		{
-			if (plugin.OnNativeExceptionReceived != null)
-			{
-				plugin.OnNativeExceptionReceived(message);
-			}
-		}
-
-		public static void raiseInterstitialRequestResponse(bool adsAvailable)
-		{
-			if (plugin.OnInterstitialRequestResponseReceived != null)
-			{
-				plugin.OnInterstitialRequestResponseReceived(adsAvailable);
-			}
-		}
-
-		public static void raiseInterstitialRequestError(string message)
-		{
-			if (plugin.OnInterstitialRequestErrorReceived != null)
-			{
-				plugin.OnInterstitialRequestErrorReceived(message);
-			}
-		}
-
-		public static void raiseInterstitialStatusClose(string closeReason)
-		{
-			if (plugin.OnInterstitialStatusCloseReceived != null)
-			{
-				plugin.OnInterstitialStatusCloseReceived(closeReason);
-			}
-		}
-
-		public static void raiseInterstitialStatusError(string message)
-		{
-			if (plugin.OnInterstitialStatusErrorReceived != null)
-			{
-				plugin.OnInterstitialStatusErrorReceived(message);
-			}
-		}
-
-		public static void raiseBrandEngageRequestResponse(bool offersAvailable)
-		{
-			if (plugin.OnBrandEngageRequestResponseReceived != null)
-			{
-				plugin.OnBrandEngageRequestResponseReceived(offersAvailable);
-			}
-		}
-
-		public static void raiseBrandEngageRequestError(string message)
-		{
-			if (plugin.OnBrandEngageRequestErrorReceived != null)
-			{
-				plugin.OnBrandEngageRequestErrorReceived(message);
-			}
 		}
 
 		public static void raiseBrandEngageResult(string message)

@@ -1,6 +1,6 @@
 // Stand-in for the Tapjoy SDK (TapjoyPlugin, TapjoyEvent, TapjoyViewType).
-// Plain: it never connects and no ad is ever fetched. Calls are recorded and printed; a test
-// raises the events.
+// Plain: it never connects and no ad is ever fetched. Calls are printed; a test raises the
+// events.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,9 +20,6 @@ public enum TapjoyViewType
 
 public static class TapjoyPlugin
 {
-	/* every call made on the SDK, in order, e.g. "ShowDisplayAd()" */
-	public static List<string> calls = new List<string>();
-
 	public static event Action connectCallSucceeded;
 	public static event Action connectCallFailed;
 	public static event Action<int> getTapPointsSucceeded;
@@ -45,7 +42,6 @@ public static class TapjoyPlugin
 
 	private static void record(string call)
 	{
-		calls.Add(call);
 		Debug.Log("Tapjoy: " + call);
 	}
 
@@ -77,7 +73,7 @@ public static class TapjoyPlugin
 		record("ShowDefaultEarnedCurrencyAlert()");
 	}
 
-	/* test-facing: raise each event */
+	/* test-facing: raise the events a test needs */
 	private static void fire(Action handlers)
 	{
 		if (handlers != null)
@@ -86,31 +82,7 @@ public static class TapjoyPlugin
 		}
 	}
 
-	private static void fire<T>(Action<T> handlers, T value)
-	{
-		if (handlers != null)
-		{
-			handlers(value);
-		}
-	}
-
 	public static void raiseConnectCallSucceeded() { fire(connectCallSucceeded); }
-	public static void raiseConnectCallFailed() { fire(connectCallFailed); }
-	public static void raiseGetTapPointsSucceeded(int points) { fire(getTapPointsSucceeded, points); }
-	public static void raiseGetTapPointsFailed() { fire(getTapPointsFailed); }
-	public static void raiseSpendTapPointsSucceeded(int points) { fire(spendTapPointsSucceeded, points); }
-	public static void raiseSpendTapPointsFailed() { fire(spendTapPointsFailed); }
-	public static void raiseAwardTapPointsSucceeded() { fire(awardTapPointsSucceeded); }
-	public static void raiseAwardTapPointsFailed() { fire(awardTapPointsFailed); }
-	public static void raiseTapPointsEarned(int points) { fire(tapPointsEarned, points); }
-	public static void raiseGetFullScreenAdSucceeded() { fire(getFullScreenAdSucceeded); }
-	public static void raiseGetFullScreenAdFailed() { fire(getFullScreenAdFailed); }
 	public static void raiseGetDisplayAdSucceeded() { fire(getDisplayAdSucceeded); }
-	public static void raiseGetDisplayAdFailed() { fire(getDisplayAdFailed); }
-	public static void raiseVideoAdStarted() { fire(videoAdStarted); }
-	public static void raiseVideoAdFailed() { fire(videoAdFailed); }
 	public static void raiseVideoAdCompleted() { fire(videoAdCompleted); }
-	public static void raiseViewOpened(TapjoyViewType viewType) { fire(viewOpened, viewType); }
-	public static void raiseViewClosed(TapjoyViewType viewType) { fire(viewClosed, viewType); }
-	public static void raiseShowOffersFailed() { fire(showOffersFailed); }
 }

@@ -12,10 +12,6 @@ public static class UnityAds
 	private static bool campaignsAvailable = false;
 
 	private static Action campaignsAvailableDelegate;
-	private static Action campaignsFetchFailedDelegate;
-	private static Action showDelegate;
-	private static Action hideDelegate;
-	private static Action videoStartedDelegate;
 	private static Action<string, bool> videoCompletedDelegate;
 
 	private static void record(string call)
@@ -31,22 +27,18 @@ public static class UnityAds
 
 	public static void setCampaignsFetchFailedDelegate(Action action)
 	{
-		campaignsFetchFailedDelegate = action;
 	}
 
 	public static void setShowDelegate(Action action)
 	{
-		showDelegate = action;
 	}
 
 	public static void setHideDelegate(Action action)
 	{
-		hideDelegate = action;
 	}
 
 	public static void setVideoStartedDelegate(Action action)
 	{
-		videoStartedDelegate = action;
 	}
 
 	public static void setVideoCompletedDelegate(Action<string, bool> action)
@@ -69,46 +61,13 @@ public static class UnityAds
 		record("show(" + zoneId + ")");
 	}
 
-	/* test-facing: raise each callback */
+	/* test-facing: raise the callbacks a test needs */
 	public static void raiseCampaignsAvailable()
 	{
 		campaignsAvailable = true;
 		if (campaignsAvailableDelegate != null)
 		{
 			campaignsAvailableDelegate();
-		}
-	}
-
-	public static void raiseCampaignsFetchFailed()
-	{
-		campaignsAvailable = false;
-		if (campaignsFetchFailedDelegate != null)
-		{
-			campaignsFetchFailedDelegate();
-		}
-	}
-
-	public static void raiseShow()
-	{
-		if (showDelegate != null)
-		{
-			showDelegate();
-		}
-	}
-
-	public static void raiseHide()
-	{
-		if (hideDelegate != null)
-		{
-			hideDelegate();
-		}
-	}
-
-	public static void raiseVideoStarted()
-	{
-		if (videoStartedDelegate != null)
-		{
-			videoStartedDelegate();
 		}
 	}
 

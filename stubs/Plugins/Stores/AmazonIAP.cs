@@ -31,20 +31,12 @@ public static class AmazonIAPManager
 	public static event Action<AmazonReceipt> purchaseSuccessfulEvent;
 	public static event Action<string> purchaseFailedEvent;
 
-	/* raised by AmazonIAP; public so a test can raise them too */
+	/* raised by AmazonIAP */
 	public static void raiseItemDataRequestFinishedEvent(List<string> unavailableSkus, List<AmazonItem> availableItems)
 	{
 		if (itemDataRequestFinishedEvent != null)
 		{
 			itemDataRequestFinishedEvent(unavailableSkus, availableItems);
-		}
-	}
-
-	public static void raiseItemDataRequestFailedEvent()
-	{
-		if (itemDataRequestFailedEvent != null)
-		{
-			itemDataRequestFailedEvent();
 		}
 	}
 

@@ -10,7 +10,6 @@ namespace pumpkin.events
 	{
 		public string type;
 		public DisplayObject target;
-		public DisplayObject currentTarget;
 		public bool bubbles;
 
 		public CEvent(string type, bool bubbles = false)
@@ -54,21 +53,6 @@ namespace pumpkin.events
 			}
 		}
 
-		public void removeEventListener(string type, EventCallback listener)
-		{
-			List<EventCallback> list;
-			if (listeners.TryGetValue(type, out list))
-			{
-				list.Remove(listener);
-			}
-		}
-
-		public bool hasEventListener(string type)
-		{
-			List<EventCallback> list;
-			return listeners.TryGetValue(type, out list) && list.Count > 0;
-		}
-
 		public void dispatchEvent(CEvent e)
 		{
 			DisplayObject self = this as DisplayObject;
@@ -81,7 +65,6 @@ namespace pumpkin.events
 			{
 				foreach (EventCallback listener in new List<EventCallback>(list))
 				{
-					e.currentTarget = self;
 					listener(e);
 				}
 			}

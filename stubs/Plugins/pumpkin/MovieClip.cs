@@ -1,7 +1,7 @@
 // Stand-in for the Flash display-list renderer (uniSWF): movie clips and library symbols.
 // A library symbol is built from placeholder art `<resources root>/swf/<domain>.json`:
 // {"symbol": {"child": "text", "clip": {"grandchild": "text"}}}, a string making a TextField
-// and an object a nested clip, both named by their key. Frames do not advance by themselves.
+// and an object a nested clip, both named by their key. Frames are not played.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -13,50 +13,21 @@ namespace pumpkin.swf
 	public class MovieClipPlayer : DisplayObjectContainer
 	{
 		private int frames = 1;
-		private int frame = 1;
-		private bool playing;
 
 		public UnityEngine.Rect clipRect;
 
 		public int totalFrames
 		{
 			get { return frames; }
-			set
-			{
-				frames = value < 1 ? 1 : value;
-				frame = clamp(frame);
-			}
-		}
-
-		public int currentFrame
-		{
-			get { return frame; }
-		}
-
-		public bool isPlaying
-		{
-			get { return playing; }
+			set { frames = value < 1 ? 1 : value; }
 		}
 
 		public void gotoAndPlay(int frame)
 		{
-			this.frame = clamp(frame);
-			playing = true;
 		}
 
 		public void gotoAndStop(int frame)
 		{
-			this.frame = clamp(frame);
-			playing = false;
-		}
-
-		private int clamp(int frame)
-		{
-			if (frame < 1)
-			{
-				return 1;
-			}
-			return frame > frames ? frames : frame;
 		}
 	}
 }

@@ -8,10 +8,8 @@ namespace library.io
 		void setRequest(byte[] data);
 		void send();
 		byte[] readResponse();
-		void close();
 		CommState status();
 		Exception errorObject();
 		void setMetaData(string key, string val);
-		string getMetaData(string key);
 	}
 }
