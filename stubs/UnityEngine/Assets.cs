@@ -131,6 +131,7 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1f;
 		public bool mute;
+
 		public void Play()
 		{
 		}
