@@ -91,8 +91,9 @@ namespace tests
 				run.mouse(MouseEvent.MOUSE_UP, "controls.spinautostop_block.spin");
 				run.click("controls.autospin_table.item_1");
 				Assert.False(run.visible("controls.autospin_table"));
-				Assert.Equal("10 Spins", run.text("controls.spinautostop_block.ac_block.auto_count"));
-				Assert.Equal(BaseReelGame.STATE_SPINNING, game.getState());
+				// the first of the ten spins has started and counts down
+				Assert.Equal("9 Spins", run.text("controls.spinautostop_block.ac_block.auto_count"));
+				Assert.Equal(BaseReelGame.STATE_SPINUP, game.getState());
 				run.until(() => run.text("controls.spinautostop_block.ac_block.auto_count") == "8 Spins");
 				run.click("controls.spinautostop_block.autostop");
 				Assert.Equal("", run.text("controls.spinautostop_block.ac_block.auto_count"));
@@ -111,11 +112,15 @@ namespace tests
 				run.start();
 				BaseReelGame game = run.enter(1);
 				run.world.setBalance(60, "test");
+				// the auto button only opens the table
+				run.click("controls.spinautostop_block.auto");
+				Assert.Equal(BaseReelGame.STATE_IDLE, game.getState());
 				run.click("controls.autospin_table.item_0");
 				run.until(() => run.find("popup_outofcoins") != null);
 				Assert.Equal(10, run.world.getBalance());
 				Assert.Equal("", run.text("controls.spinautostop_block.ac_block.auto_count"));
-				Assert.Equal(1, TrackingStore.getCounter("challenge_val_auto_1"));
+				// each spin of the count is an autospin, checked against the balance
+				Assert.Equal(2, TrackingStore.getCounter("challenge_val_auto_1"));
 			}
 		}
 

@@ -85,6 +85,28 @@ namespace tests
 		}
 
 		[Fact]
+		public void offlineStartPlaysWithoutTheLoadedTables()
+		{
+			using (GameRun run = new GameRun("[{\"winnings\":[200],\"matches\":[3]}]"))
+			{
+				Application.internetReachability = NetworkReachability.NotReachable;
+				try
+				{
+					run.start();
+					run.world.setBalance(100000, "test");
+					BaseReelGame game = run.enter(1);
+					run.pressJump();
+					run.until(() => game.getState() == BaseReelGame.STATE_DISPLAY_WINLINES);
+					Assert.Equal(100000 - 25 + 200, run.world.getBalance());
+				}
+				finally
+				{
+					Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+				}
+			}
+		}
+
+		[Fact]
 		public void serverErrorOpensTheErrorWindow()
 		{
 			using (GameRun run = new GameRun("[{\"err\":3,\"message\":\"Server busy\"}]"))

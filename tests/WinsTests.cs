@@ -57,6 +57,24 @@ namespace tests
 		}
 
 		[Fact]
+		public void scatterWinTakesItsTurnAfterTheLines()
+		{
+			using (GameRun run = new GameRun("[{\"winnings\":[20],\"matches\":[3],\"scatterWin\":4}]"))
+			{
+				run.start();
+				BaseReelGame game = run.enter(1);
+				run.pressJump();
+				run.until(() => game.getState() == BaseReelGame.STATE_DISPLAY_WINLINES);
+				run.frames(2);
+				Assert.Equal(new List<string> { "winline_1" }, winlines(run));
+				run.frames(120);
+				Assert.Empty(winlines(run));
+				run.frames(120);
+				Assert.Equal(new List<string> { "winline_1" }, winlines(run));
+			}
+		}
+
+		[Fact]
 		public void winGradesAndTheJackpotThreshold()
 		{
 			string outcomes = "[{\"winnings\":[24]},{\"winnings\":[60]},{\"winnings\":[124]},{\"winnings\":[125]},{\"winnings\":[450]}]";
@@ -124,8 +142,10 @@ namespace tests
 				Assert.True(run.visible("bonus_start"));
 				run.until(() => run.find("bonus_window") != null);
 				run.until(() => game.getState() == BaseReelGame.STATE_BONUS_REVEAL);
+				// until the pick, the round goes back to picking
+				run.until(() => game.getState() == BaseReelGame.STATE_BONUS_PICK);
 				run.frames(30);
-				Assert.Equal(BaseReelGame.STATE_BONUS_REVEAL, game.getState());
+				Assert.Contains(game.getState(), new[] { BaseReelGame.STATE_BONUS_PICK, BaseReelGame.STATE_BONUS_REVEAL });
 				run.click("bonus_window.pick_2");
 				run.until(() => game.getState() == BaseReelGame.STATE_EXIT_BONUS);
 				Assert.True(run.visible("bonus_end"));
@@ -147,6 +167,7 @@ namespace tests
 			{
 				run.start();
 				BaseReelGame game = run.enter(4);
+				Assert.Equal(1, Stage.instance.scaleY);
 				run.pressJump();
 				run.until(() => game.getState() == BaseReelGame.STATE_EXIT_BONUS);
 				run.until(() => game.getState() == BaseReelGame.STATE_IDLE);

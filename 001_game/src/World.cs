@@ -671,7 +671,7 @@ namespace game
 			// Scans levels in table order and stops at the first index above the current level
 			// whose xp is reached, so one call raises the level at most to that first qualifying
 			// index, even if later thresholds are also met.
-			for (int i = 0; i < LEVEL_TABLE.Count; i++)
+			for (int i = 0; LEVEL_TABLE != null && i < LEVEL_TABLE.Count; i++)
 			{
 				if (level < i && totalXp >= LEVEL_TABLE[i])
 				{
@@ -839,7 +839,7 @@ namespace game
 
 		public Dictionary<string, object> getChallengeInfo(string type, int game)
 		{
-			for (int i = 0; i < challengeData.Count; i++)
+			for (int i = 0; challengeData != null && i < challengeData.Count; i++)
 			{
 				if ((string)challengeData[i]["type"] == type && int.Parse((string)challengeData[i]["game"]) == game)
 				{

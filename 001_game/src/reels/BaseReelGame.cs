@@ -654,9 +654,8 @@ namespace game.reels
 			// errorLocation is updated at each step so a crash report names the last step reached.
 			GameHandler.errorLocation = "BaseReelGame.setState";
 
-			// A request equal to oldState returns here without any state change, so a transition
-			// back to the previous state does not happen.
-			if (newState == oldState)
+			// A request for the current state returns here without any state change.
+			if (newState == state)
 			{
 				return;
 			}
@@ -866,9 +865,9 @@ namespace game.reels
 		}
 
 		/// <summary>
-		/// Returns null while the request is still in flight, which keeps the spinning state
-		/// waiting. Once done it builds a fresh GameState and, for a spin reply, loads it from
-		/// response["message"] and stores the same text with the world.
+		/// Returns null while the request is still in flight or when it brought no response,
+		/// which keeps the spinning state waiting. Once done it builds a fresh GameState and, for
+		/// a spin reply, loads it from response["message"] and stores the same text with the world.
 		/// </summary>
 		protected virtual GameState updateGameState()
 		{
@@ -896,6 +895,7 @@ namespace game.reels
 			if (response == null)
 			{
 				wtf("Comms result was null");
+				return null;
 			}
 
 			GameHandler.errorLocation = "BaseReelGame.updateGameState.loadresponse";
@@ -1251,7 +1251,7 @@ namespace game.reels
 			if (this.gameId == 4)
 			{
 				this.background.y += 4;
-				this.stage.scaleY -= 2;
+				this.stage.y -= 2;
 				stage.updateBounds();
 			}
 
@@ -2268,7 +2268,7 @@ namespace game.reels
 
 						var winnings = this.currentGameState.getWinnings(this.displayingFreeSpin);
 						int displayIndex = this.getWinlineDisplayIndex();
-						int sequenceLength = winlineDisplayList.Count;
+						int sequenceLength = winlineDisplayList.Count + (currentGameState.getScatterWin() > 0 ? 1 : 0);
 
 						// Cycles through the winning lines; displayIndex keeps growing, so
 						// displayIndex >= sequenceLength means each line has been shown once.
@@ -2677,7 +2677,7 @@ namespace game.reels
 
 		// no lines, so fill just scatters
 		protected virtual void displayScatter(int type) {
-			this.gameContainer.removeChild(this.winlines);
+			this.winlines.removeAllChildren();
 
 			var allSymbols = this.currentGameState.getReelSymbols(this.displayingFreeSpin);
 			for (int x = 0; x < allSymbols.Length; x++)
@@ -2762,7 +2762,7 @@ namespace game.reels
 				var matcherValue = this.matchValueReel;
 
 				if (matches < this.matchValueReel) {
-					matcherValue = matches;
+					matcherValue = matches - 1;
 				} else {
 					matcherValue = this.matchValueReel;	
 				}
@@ -2781,8 +2781,8 @@ namespace game.reels
 						valueCasted.text = winDisplay;
 					}
 
-					this.winlines.setChildIndex(smallWin, 0);
 					this.winlines.addChild(smallWin);
+					this.winlines.setChildIndex(smallWin, 0);
 				}
 			}
 
@@ -3240,11 +3240,10 @@ namespace game.reels
 						// The index after the prefix picks the spin count from autoSpinTable.
 						this.autoSpinCounter = this.autoSpinTable[idx];
 
-						// Starts spinning at once only when autoplay was off; otherwise the new
-						// count just replaces the remaining one.
+						// The idle state starts each spin, counting it down and checking the balance;
+						// a new count just replaces the remaining one.
 						if (!getAutoplay()) {
 							setAutoplay(!getAutoplay());
-							setState(STATE_SPINUP);
 						}
 					}
 					break;
@@ -3365,7 +3364,6 @@ namespace game.reels
 
 					if (!getAutoplay()) {
 						setAutoplay(!getAutoplay());
-						setState(STATE_SPINUP);
 					}
 					break;
 
