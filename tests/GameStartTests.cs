@@ -98,6 +98,9 @@ namespace tests
 					run.pressJump();
 					run.until(() => game.getState() == BaseReelGame.STATE_DISPLAY_WINLINES);
 					Assert.Equal(100000 - 25 + 200, run.world.getBalance());
+					run.click("controls.bet");
+					Assert.True(run.visible("controls.bet_table.item_0"));
+					Assert.False(run.visible("controls.bet_table.item_1"));
 				}
 				finally
 				{

@@ -734,6 +734,11 @@ namespace game
 
 		public int getMaxBetIndex()
 		{
+			// Without the level table (an offline start) only the smallest bet is offered.
+			if (LEVEL_REWARD == null)
+			{
+				return 0;
+			}
 			int betx = int.Parse((string)LEVEL_REWARD[Inventory.getCount(4)]["maxbet"]);
 			return betx;
 		}
