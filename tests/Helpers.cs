@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -84,6 +85,24 @@ namespace tests
 		public static string data(string path)
 		{
 			return Path.Combine(AppContext.BaseDirectory, "data", path);
+		}
+	}
+
+	public static class Culture
+	{
+		/* runs the action with the named culture as the current one, then puts the old one back */
+		public static void run(string name, Action action)
+		{
+			CultureInfo old = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo(name);
+			try
+			{
+				action();
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = old;
+			}
 		}
 	}
 }

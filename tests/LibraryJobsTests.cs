@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using library.data;
 using library.game;
@@ -357,6 +358,7 @@ namespace tests
 			Assert.Equal(1.25, eur.getUSDExchangeRate(), 5);
 			Assert.Equal(0.125, eur.getCreditsExchangeRate(), 5);
 			Assert.Equal(1.25, gbp.getUSDExchangeRate(), 5);
+			Assert.Equal("USD", friend("{\"userData\":{\"gender\":\"male\"}}").getCurrency());
 		}
 
 		[Fact]
@@ -414,6 +416,48 @@ namespace tests
 			Assert.Equal(4, mesh(seq).vertices.Length);
 			Assert.Equal(128, seq.transform.GetChild(0).gameObject.renderer.material.mainTexture.width);
 			Assert.Equal(new string[] { "spark" }, completed);
+		}
+
+		[Fact]
+		public void dataWithoutTheIdBlockNamesItsPartsInTheRows()
+		{
+			AnimationSequence seq = sequence("plain", AnimationSequence.PlayMode.LOOP, -1);
+			seq.animData = new TextAsset("frame,instanceId,a,b,c,d,tx,ty,sx,sy,rotation,z,alpha\n1,ring,1,0,0,1,10,5,1,1,0,0,1\n");
+			EngineLoop.step(1f);
+			Assert.Equal(new Vector3(-6, -21, 0), mesh(seq).vertices[0]);
+		}
+
+		[Fact]
+		public void dotDecimalDataReadsTheSameInACommaCulture()
+		{
+			AnimationSequence seq = sequence("comma", AnimationSequence.PlayMode.LOOP, -1);
+			seq.animData = new TextAsset("instance,instanceId\nring,2\nframe,instanceId,a,b,c,d,tx,ty,sx,sy,rotation,z,alpha\n1,2,1,0,0,1,10.5,5,1,1,0,0,1\n");
+			Culture.run("de-DE", () => EngineLoop.step(1f));
+			Assert.Equal(new Vector3(-5.5f, -21, 0), mesh(seq).vertices[0]);
+		}
+
+		[Fact]
+		public void aScaledSequenceLeavesItsFrameAtScaleOne()
+		{
+			AnimationSequence seq = sequence("big", AnimationSequence.PlayMode.LOOP, -1);
+			seq.transform.localScale = new Vector3(2, 2, 2);
+			EngineLoop.step(1f);
+			Assert.Equal(new Vector3(1, 1, 1), seq.transform.GetChild(0).localScale);
+		}
+
+		[Fact]
+		public void aRestoredCollectionLoadsItsSheetToAnswer()
+		{
+			// as the engine restores a saved collection: no constructor, only the saved sheet name
+			SpriteCollection restored = (SpriteCollection)RuntimeHelpers.GetUninitializedObject(typeof(SpriteCollection));
+			restored._sheetName = "jobs/sheet";
+			Assert.True(restored.containsSprite("star::1"));
+		}
+
+		[Fact]
+		public void playAtFixedRateTakesALabelThatIsNoNumber()
+		{
+			Assert.Equal(0, AnimUtils.playAtFixedRate("intro"));
 		}
 
 		[Fact]
@@ -531,6 +575,21 @@ namespace tests
 			Time.realtimeSinceStartup = now;
 			Assert.Equal(7u, seconds);
 			Assert.Equal(7500u, millis);
+		}
+
+		[Fact]
+		public void releaseBuildFollowsTheEngineSetting()
+		{
+			bool debug = Debug.isDebugBuild;
+			Debug.isDebugBuild = false;
+			try
+			{
+				Assert.True(GameHandler.isReleaseBuild());
+			}
+			finally
+			{
+				Debug.isDebugBuild = debug;
+			}
 		}
 	}
 }

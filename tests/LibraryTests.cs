@@ -110,6 +110,14 @@ namespace tests
 			Assert.Equal("2.00", TextUtils.formatNumber(2, 2));
 			Assert.Equal("7", TextUtils.formatNumber(7.9, 0));
 			Assert.Equal("-0.5", TextUtils.formatNumber(-0.59, 1));
+			Culture.run("de-DE", () => Assert.Equal("3.14", TextUtils.formatNumber(3.14159, 2)));
+		}
+
+		[Fact]
+		public void noonAndMidnightTakeTwelve()
+		{
+			Assert.Equal("12pm", TextUtils.hourToString(12));
+			Assert.Equal("12am", TextUtils.hourToString(0));
 		}
 
 		[Fact]

@@ -73,9 +73,8 @@ namespace library.game
 		
 		public static bool isDebugBuild()
 		{
-			// This sets the flag on every call and returns true, so isReleaseBuild always returns
-			// false; isDebug reads the Unity build setting instead.
-			isDebugFlag = true;
+			// This reads the Unity build setting on every call, as isDebug does.
+			isDebugFlag = Debug.isDebugBuild;
 			return isDebugFlag;
 		}
 		

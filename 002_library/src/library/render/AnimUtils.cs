@@ -129,9 +129,10 @@ namespace library.render
 				}
 				else
 				{
-					if(!double.IsNaN(int.Parse(label)))
+					int labelFrame;
+					if(int.TryParse(label, out labelFrame))
 					{
-						min = int.Parse(label);
+						min = labelFrame;
 						
 					}
 				}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace library.render
 {
@@ -285,18 +286,18 @@ namespace library.render
 				//add all of the new animation frame data/transformations.
 				FrameEntry matrixData = new FrameEntry();
 				matrixData.frame = int.Parse(splitLine[0]);
-				// Every instance id used in frame data must appear in the id block, or this lookup
-				// throws.
-				matrixData.name = instanceIdMap[int.Parse(splitLine[1])];
-				matrixData.a 	= float.Parse(splitLine[2]);
-				matrixData.b 	= float.Parse(splitLine[3]);
-				matrixData.c 	= float.Parse(splitLine[4]);
-				matrixData.d 	= float.Parse(splitLine[5]);
-				matrixData.tx 	= float.Parse(splitLine[6]);
-				matrixData.ty 	= float.Parse(splitLine[7]);
+				// Without an id block the column holds the part name itself; with one, every instance
+				// id used in frame data must appear in it, or this lookup throws.
+				matrixData.name = instanceIdMap.Count == 0 ? splitLine[1] : instanceIdMap[int.Parse(splitLine[1])];
+				matrixData.a 	= float.Parse(splitLine[2], CultureInfo.InvariantCulture);
+				matrixData.b 	= float.Parse(splitLine[3], CultureInfo.InvariantCulture);
+				matrixData.c 	= float.Parse(splitLine[4], CultureInfo.InvariantCulture);
+				matrixData.d 	= float.Parse(splitLine[5], CultureInfo.InvariantCulture);
+				matrixData.tx 	= float.Parse(splitLine[6], CultureInfo.InvariantCulture);
+				matrixData.ty 	= float.Parse(splitLine[7], CultureInfo.InvariantCulture);
 				// Columns 8 to 10 are not read; column 11 is the depth and 12 the alpha.
 				matrixData.z 	= int.Parse(splitLine[11]);
-				matrixData.alpha = float.Parse(splitLine[12]);
+				matrixData.alpha = float.Parse(splitLine[12], CultureInfo.InvariantCulture);
 				
 				rawMatrixData.Add (matrixData);
 			}
@@ -406,7 +407,8 @@ namespace library.render
 
 			frameSprite.transform.parent = gameObject.transform;
 			frameSprite.transform.position = transform.position;
-			frameSprite.transform.localScale = transform.localScale;
+			// The parent's scale already applies to its child, so the child keeps a scale of 1.
+			frameSprite.transform.localScale = new Vector3(1,1,1);
 
 			lastFrameRef = frameIndex;
 		}

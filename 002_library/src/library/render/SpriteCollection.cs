@@ -57,7 +57,10 @@ namespace library.render
 		//check the existance of the sprite.
 		public bool containsSprite( String name )
 		{
-			// This does not load the sheet first, so it throws if called before any load.
+			if( spriteDict == null ){
+				loadSheet();
+			}
+			
 			return spriteDict.ContainsKey(name);
 		}
 		

@@ -215,10 +215,10 @@ namespace library.render
 				num = -num;	
 			}
 			
-			// The number goes through the runtime's default double-to-string conversion. Very
+			// The number goes through the invariant double-to-string conversion. Very
 			// large or very small values may come out in exponent form, and cutting characters
 			// then yields digits without meaning.
-			string number = "" + num;
+			string number = num.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			
 			int decimalPlace = number.LastIndexOf(".");
 			if (decimalPlace == -1) {
@@ -308,18 +308,18 @@ namespace library.render
 			return final.ToString();
 		}
 		/// <summary>
-		/// 12 shows as "12am" and 0 as "0am", since only hours above 12 get "pm".
+		/// 12 (noon) shows as "12pm" and 0 (midnight) as "12am".
 		/// </summary>
 		public static string hourToString(int hour)
 		{
 			string finalTime = string.Empty;
-			if(hour > 12)
+			if(hour >= 12)
 			{
-				finalTime = hour-12 + "pm";
+				finalTime = (hour > 12 ? hour-12 : hour) + "pm";
 			}
 			else
 			{
-				finalTime = hour + "am";
+				finalTime = (hour == 0 ? 12 : hour) + "am";
 			}
                 
 			return finalTime;

@@ -264,7 +264,7 @@ namespace library.social
 		
 		public string getCurrency()
 		{
-			if (getDataValue("currency") == null) {
+			if (string.IsNullOrEmpty(getDataValue("currency"))) {
 				return "USD";
 			}
 			
