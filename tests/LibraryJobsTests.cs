@@ -359,6 +359,7 @@ namespace tests
 			Assert.Equal(0.125, eur.getCreditsExchangeRate(), 5);
 			Assert.Equal(1.25, gbp.getUSDExchangeRate(), 5);
 			Assert.Equal("USD", friend("{\"userData\":{\"gender\":\"male\"}}").getCurrency());
+			Culture.run("de-DE", () => Assert.Equal(1.25, eur.getUSDExchangeRate(), 5));
 		}
 
 		[Fact]

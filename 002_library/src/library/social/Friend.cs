@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 using library.data;
@@ -256,7 +257,7 @@ namespace library.social
 				return null;
 			}
 			if (this.userData.ContainsKey(key)) {
-				return Convert.ToString(this.userData[key]);
+				return Convert.ToString(this.userData[key], CultureInfo.InvariantCulture);
 			}
 			
 			return string.Empty;
@@ -289,11 +290,11 @@ namespace library.social
 					} else
 					{
 						rateString = getDataValue("currency_exchange");
-						return 10.0f / float.Parse(rateString);
+						return 10.0f / float.Parse(rateString, CultureInfo.InvariantCulture);
 					}
 				}
 				rateString = getDataValue("usd_exchange");
-				return 1.0f / float.Parse(rateString);
+				return 1.0f / float.Parse(rateString, CultureInfo.InvariantCulture);
 			}
 		}
 		
