@@ -370,7 +370,7 @@ namespace tests
 			GameObject panel = new GameObject("panel");
 			Assert.True(Wait.until(() => dee.getProfilePicture(panel.transform) != null));
 			Sprite picture = dee.getProfilePicture(panel.transform);
-			Assert.Equal(url, picture.name);
+			Assert.Equal(url + "?width=50&height=50", picture.name);
 			Assert.Equal(new int[] { 4, 3 }, new int[] { picture.texture.width, picture.texture.height });
 			Assert.Equal(1, panel.transform.childCount);
 			Assert.Equal("Dee Image", panel.transform.GetChild(0).gameObject.name);
@@ -507,8 +507,8 @@ namespace tests
 			}
 			Assert.Equal("value_1 value_2 value_3 value_, value_4 value_5 ", names);
 			Assert.Equal("score_1::1", score.GetChild(0).GetComponent<SpriteRenderer>().sprite.name);
-			// advance 0.06 a digit (3/4 of a 0.1 wide digit, scaled 0.8); half the unscaled 0.375 taken off
-			float[] expected = { -0.2475f, -0.1875f, -0.1275f, -0.1375f, -0.0675f, -0.0075f };
+			// advance 0.06 a digit (3/4 of a 0.1 wide digit, scaled 0.8); half the scaled 0.3 taken off
+			float[] expected = { -0.21f, -0.15f, -0.09f, -0.1f, -0.03f, 0.03f };
 			for (int i = 0; i < expected.Length; i++)
 			{
 				Assert.Equal(expected[i], x[i], 4);

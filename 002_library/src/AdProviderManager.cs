@@ -42,7 +42,7 @@ public class AdProviderManager
             // With the default fallbackChance of 0.1, about one call in ten first tries a provider
             // picked at random from the whole list, whatever its place in the order.
             float randChance = UnityEngine.Random.Range(0f,1f);
-            if(randChance < fallbackChance){
+            if(randChance < fallbackChance && providers.Count > 0){
                 int fallback = UnityEngine.Random.Range(0,providers.Count);
                 // If the random pick has nothing ready, the walk below still runs and may try that
                 // same provider again, logging a second "Has no" message for it.

@@ -325,8 +325,8 @@ namespace library.render
 				frameList.Add (entry);
 			}
 			// Frames with no rows reuse the last group found before them, so a part list holds
-			// until the next keyframe. If frame 1 has no rows it starts from group index 1.
-			int kf = 1;
+			// until the next keyframe. If frame 1 has no rows it starts from group index 0.
+			int kf = 0;
 			
 			//build the collection of keyframes, 1 index per frame.
 			for(int i=0; i<maxFrames; i++){

@@ -70,8 +70,7 @@ namespace library.render
 			//message it out as a string.
 			string val = value.ToString();
 			bool addComma = false;	//should add comma.
-			// Only one comma is ever placed, before the last three digits, so values of a million
-			// or more get just one.
+			// A comma goes before each group of three digits counted from the right, never in front.
 			if(value > 999){
 				//add a comma in the text.
 				addComma = true;
@@ -109,7 +108,7 @@ namespace library.render
 				//adjust the width of the render size.
 				offx = renderer.sprite.bounds.size.x/2 + renderer.sprite.bounds.size.x/4;
 				
-				xtotal += offx;
+				xtotal += offx*localscale;
 				curPos += new Vector3(offx*localscale, 0,0);
 				
 				if(keep == true){
@@ -117,7 +116,7 @@ namespace library.render
 				}
 				
 				// === NEW === Commas in scores ===
-				if(val.Length-3 == i && addComma){
+				if((val.Length-i)%3 == 0 && i > 0 && addComma){
 					//add a comma in the score.
 					GameObject comma = new GameObject("value_,");
 					comma.transform.parent = parent;
@@ -132,8 +131,7 @@ namespace library.render
 			if(centerText)
 				foreach(GameObject go in spriteContainer)
 				{
-					// The shift is half the summed advance, unscaled, while digits were spaced by
-					// the scaled advance.
+					// The shift is half the summed scaled advance, as the digits were spaced.
 					go.transform.position = new Vector3(go.transform.position.x - xtotal/2, go.transform.position.y, go.transform.position.z);
 				}
 		}

@@ -171,7 +171,7 @@ namespace library.social
 				} else if (width != 0) {
 					urlTemp += "?width=" + width;
 				} else if (height != 0) {
-					urlTemp += "?height=" + width;
+					urlTemp += "?height=" + height;
 				}				
 
 				GameObject temp = new GameObject();
@@ -180,8 +180,7 @@ namespace library.social
 				exSprite = temp.AddComponent<ExternalSprite>();
 				exSprite.Width = width;
 				exSprite.Height = height;
-				// Gets the plain url, so the size query built in urlTemp is not used.
-				exSprite.URL = url;
+				exSprite.URL = urlTemp;
 				temp.transform.localPosition = new Vector3(0.01f, 0f, -0.1f);
 				temp.transform.localScale = new Vector3(0.55f, 0.55f, 0.55f);
 			}
