@@ -2761,7 +2761,7 @@ namespace game.reels
 
 				var matcherValue = this.matchValueReel;
 
-				if (matches < this.matchValueReel) {
+				if (matches <= this.matchValueReel) {
 					matcherValue = matches - 1;
 				} else {
 					matcherValue = this.matchValueReel;	
