@@ -305,7 +305,7 @@ namespace game.reels
 		/// </summary>
 		protected virtual bool controlsDisabled()
 		{
-			if (currentGameState.getNextMode() == 1)
+			if (currentGameState.getNextMode() == GameState.FREESPIN_MODE)
 			{
 				return true;
 			}
@@ -1514,7 +1514,7 @@ namespace game.reels
 			output = (MovieClip)symbolCache[key];
 			// Animated clips with more than one frame restart at frame 2 each time they are
 			// fetched; single-frame clips just stay on frame 1.
-			if (mode == 2 && output != null)
+			if (mode == SYMBOL_MODE_ANIMATED && output != null)
 			{
 				if (output.totalFrames == 1)
 				{
@@ -1554,7 +1554,7 @@ namespace game.reels
 
 
 			// cull the stuff I can't see
-			var viewableSize = new Rect(reelOriginX, reelOriginY, reelWidth * SCALEFACTOR * 5, reelHeight * 3);
+			var viewableSize = new Rect(reelOriginX, reelOriginY, reelWidth * SCALEFACTOR * REEL_COUNT, reelHeight * 3);
 			reelItems.clipRect = viewableSize;
 
 			for (var i = -overflow; i < items.Length + overflow + 1; i++)
@@ -1987,7 +1987,7 @@ namespace game.reels
 
 					// While the next mode is 1, the next spin starts by itself without player
 					// input.
-					if (currentGameState.getNextMode() == 1)
+					if (currentGameState.getNextMode() == GameState.FREESPIN_MODE)
 					{
 						log("spinning again because we're in freespin");
 
@@ -2188,7 +2188,7 @@ namespace game.reels
 
 							// Outside free spins a win of at least five times the bet shows the
 							// jackpot animation before the win lines.
-							if (currentGameState.getMode() != GameState.FREESPIN_MODE && this.currentGameState.getTotalWin(false) >= this.currentGameState.getTotalBet() * 5)
+							if (currentGameState.getMode() != GameState.FREESPIN_MODE && this.currentGameState.getTotalWin(false) >= this.currentGameState.getTotalBet() * JACKPOT_THRESHOLD)
 							{
 								setState(STATE_DISPLAY_JACKPOT);
 							}
