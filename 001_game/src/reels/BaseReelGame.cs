@@ -639,8 +639,7 @@ namespace game.reels
 		/// </summary>
 		protected virtual System.Collections.Generic.List<System.Collections.Generic.List<int>> sortWinlines(System.Collections.Generic.List<System.Collections.Generic.List<int>> windata)
 		{
-			List<List<int>> retval = windata;
-			retval.Sort((List<int> a, List<int> b) =>
+			windata.Sort((List<int> a, List<int> b) =>
 			{
 				return -1 * a[1].CompareTo(b[1]);
 			});
@@ -749,7 +748,7 @@ namespace game.reels
 					jackpot.gotoAndPlay(1);
 					// Animation length in milliseconds, assuming about 60 frames per second: 120
 					// frames give 1999 ms.
-					currentAnimLength = (int)(((MovieClipPlayer)jackpot).totalFrames * 16.666);
+					currentAnimLength = (int)(jackpot.totalFrames * 16.666);
 					log("jackpot anim Length is " + currentAnimLength);
 					break;
 
@@ -762,7 +761,7 @@ namespace game.reels
 					// added earlier.
 					stage.setChildIndex(freeSpinStart,4);
 					freeSpinStart.gotoAndPlay(1);
-					currentAnimLength = (int)(((MovieClipPlayer)freeSpinStart).totalFrames * 16.666);
+					currentAnimLength = (int)(freeSpinStart.totalFrames * 16.666);
 					log("enter freespin anim Length is " + currentAnimLength);
 					break;
 
@@ -771,7 +770,7 @@ namespace game.reels
 					freeSpinEnd.visible = true;
 					stage.setChildIndex(freeSpinEnd,4);
 					freeSpinEnd.gotoAndPlay(1);
-					currentAnimLength = (int)(((MovieClipPlayer)freeSpinEnd).totalFrames * 16.666);
+					currentAnimLength = (int)(freeSpinEnd.totalFrames * 16.666);
 					log("exit freespin anim Length is " + currentAnimLength);
 					break;
 
@@ -784,7 +783,7 @@ namespace game.reels
 					bonusStart.visible = true;
 					stage.setChildIndex(bonusStart,4);
 					bonusStart.gotoAndPlay(1);
-					currentAnimLength = (int)(((MovieClipPlayer)bonusStart).totalFrames * 16.666);
+					currentAnimLength = (int)(bonusStart.totalFrames * 16.666);
 					log("enter bonus anim Length is " + currentAnimLength);
 					break;
 
@@ -798,7 +797,7 @@ namespace game.reels
 					bonusEnd.visible = true;
 					stage.setChildIndex(bonusEnd,4);
 					bonusEnd.gotoAndPlay(1);
-					currentAnimLength = (int)(((MovieClipPlayer)bonusEnd).totalFrames * 16.666);
+					currentAnimLength = (int)(bonusEnd.totalFrames * 16.666);
 					log("exit bonus anim Length is " + currentAnimLength);
 					break;
 			}
@@ -1380,9 +1379,7 @@ namespace game.reels
 			int idx = Mathf.Abs(rowId) + ((columnId + this.sessionSpin) * 1337);
 			int totalFakeReel = fakeReels.Length;
 
-			float temp = (this.reelFakeShift[columnId] / reelHeight);
-
-			idx += (int)(temp);
+			idx += (int)(this.reelFakeShift[columnId] / reelHeight);
 
 			while (idx < 0)
 			{
@@ -1498,9 +1495,7 @@ namespace game.reels
 						return output;
 					case SYMBOL_MODE_ANIMATED:
 						symbuol = "symbol_" + id;
-						var anim = getMovieClip(symbuol);
-
-						output = anim;
+						output = getMovieClip(symbuol);
 						output.name = symbuol;
 						this.symbolCache[key] = getBakedMovieClip(id + "_" + mode, output, true);
 						break;
@@ -1615,8 +1610,7 @@ namespace game.reels
 				return;
 			}
 
-			DisplayObject childName = progressWindow.getChildByName("challengename");
-			TextField challengeCasted = (TextField)childName;
+			TextField challengeCasted = (TextField)progressWindow.getChildByName("challengename");
 			challengeCasted.text = title;
 
 			TextField progressCasted = (TextField)progressWindow.getChildByName("progress");
@@ -1625,9 +1619,8 @@ namespace game.reels
 
 			// Progress 0..1 becomes a frame number 0..100 of the progress bar clip.
 			var progressValue = (int)(world.getChallengeProgress(type, gameId) * 100);
-			var progressWindowgotoAndStopValue = progressWindow.getChildByName("progressbar");
-			MovieClip progressbarGotoAndStop = (MovieClip)progressWindowgotoAndStopValue;
-			progressbarGotoAndStop.gotoAndStop(progressValue);
+			MovieClip progressBar = (MovieClip)progressWindow.getChildByName("progressbar");
+			progressBar.gotoAndStop(progressValue);
 
 			stage.addChild(progressWindow);
 			progressWindowIn();
@@ -1641,11 +1634,8 @@ namespace game.reels
 		{
 			progressWindowState = 2;
 			var time = 0.5f;
-			var hang = 4f;
-			var delay = .5f;
 
 			progressWindow.alpha = 0;
-			var object1 = progressWindow;
 
 			Hashtable obj = new Hashtable();
 			obj.Add("alpha", 1);
@@ -1653,7 +1643,7 @@ namespace game.reels
 			obj.Add("time", time);
 			obj.Add("transition", Tweener.TransitionType.linear);
 
-			Tweener.addTween(object1, obj).OnComplete(progressWindowOut);
+			Tweener.addTween(progressWindow, obj).OnComplete(progressWindowOut);
 		}
 
 		/// <summary>
@@ -1663,20 +1653,18 @@ namespace game.reels
 		private void progressWindowOut()
 		{
 			progressWindowState = 3;
-			var time = 0.5f;
 			var hang = 4f;
 			var delay = .5f;
 
 			progressWindow.alpha = 1;
 
-			var object2 = progressWindow;
 			Hashtable obj2 = new Hashtable();
 			obj2.Add("alpha", 0);
 			obj2.Add("delay", hang);
 			obj2.Add("time", delay);
 			obj2.Add("transition", Tweener.TransitionType.linear);
 
-			Tweener.addTween(object2, obj2).OnComplete(killProgressWindow);
+			Tweener.addTween(progressWindow, obj2).OnComplete(killProgressWindow);
 		}
 
 		private void killProgressWindow()
@@ -1731,19 +1719,17 @@ namespace game.reels
 			{
 				var newValue = world.getChallengeValue(type, gameId);
 				var thres = world.getChallengeThreshold(type, gameId, oldRank + 1);
-				var previousRank = 0;
+				var previousThreshold = world.getChallengeThreshold(type, gameId, oldRank);
 
-				previousRank = world.getChallengeThreshold(type, gameId, oldRank);
-
-				var length = thres - previousRank;
-				var oldOff = oldValue - previousRank;
-				var newOff = newValue - previousRank;
+				var length = thres - previousThreshold;
+				var oldOff = oldValue - previousThreshold;
+				var newOff = newValue - previousThreshold;
 
 
 				// Progress is measured within the current rank. Example: rank thresholds 100 and
 				// 200, old value 120 and new value 160 give 0.2 and 0.6.
-				var oldProgress = (float)(oldOff / (float)length);
-				var newProgress = (float)(newOff / (float)length);
+				var oldProgress = oldOff / (float)length;
+				var newProgress = newOff / (float)length;
 
 				log("challenge progress, " + type + ", " + oldProgress + ", " + newProgress);
 				// Only the first crossed mark triggers a popup, so jumping from 0.2 to 0.8 still
@@ -1769,9 +1755,7 @@ namespace game.reels
 		protected virtual int getWinlineDisplayIndex()
 		{
 			int length = 2000;
-			int stime = timeInState();
-			int idx = stime / length;
-			return idx;
+			return timeInState() / length;
 		}
 
 		/// <summary>
@@ -2117,11 +2101,9 @@ namespace game.reels
 
 						}
 
-						var scater = currentGameState.getScatterWin();
-
 						// Scatter win is counted in units of 100 coins; wins under 100 count as
 						// zero and are ignored.
-						updateChallenge("scatter", (int)(scater / 100));
+						updateChallenge("scatter", currentGameState.getScatterWin() / 100);
 
 
 						if (world.addXp(selectedXp))
@@ -2145,7 +2127,7 @@ namespace game.reels
 								// Integer ratio of win to bet picks the sound and the published
 								// win grade. Example: win 250 on bet 100 gives 2: "win_large" and
 								// "jackpot_small". Above 20 only the sound plays.
-								var bitGrade = (int)(this.currentGameState.getTotalWin(false)) / this.currentGameState.getTotalBet();
+								var bitGrade = this.currentGameState.getTotalWin(false) / this.currentGameState.getTotalBet();
 
 								if (bitGrade < 1)
 								{
@@ -3034,7 +3016,7 @@ namespace game.reels
 			param["spinautostop_block.ac_block.auto_count"] = (this.autoSpinCounter <= 0 ? string.Empty : "" + this.autoSpinCounter + " Spins");
 
 			// Shown in hundreds: a bet of 25 lines at 100 shows 25.
-			param["bet_amount"] = "" + (float)((float)this.selectedBetPerLine * (float)this.selectedBetLines / 100f);
+			param["bet_amount"] = "" + (float)this.selectedBetPerLine * this.selectedBetLines / 100f;
 
 			if (curButton == "spinautostop_block.spin")
 			{
@@ -3467,7 +3449,7 @@ namespace game.reels
 					var cards = this.cardValues;
 					for (var z = 0; z < cards.Length; z++)
 					{
-						var matching_symbol = (DisplayObject)page.getChildByName("winnings_symbol_" + z);
+						var matching_symbol = page.getChildByName("winnings_symbol_" + z);
 						if (matching_symbol != null)
 						{
 							var card = cards[z];
