@@ -423,7 +423,7 @@ namespace game.reels
 			return world.tweenCoinDisplay(total, time, animLen, startValue);
 		}
 
-		protected virtual String getWindDisplay(int total, int time, int animLen = 5000)
+		protected virtual String getWinDisplay(int total, int time, int animLen = 5000)
 		{
 			return world.tweenCoinDisplay(total, time, animLen, 0);
 		}
@@ -1432,15 +1432,15 @@ namespace game.reels
 			}
 
 			// set the default
-			string symbuol = "symbol_" + id + "_static";
+			string symbolName = "symbol_" + id + "_static";
 
 			var symbol = new MovieClip();
 
 			switch (mode)
 			{
 				case SYMBOL_MODE_STATIC:
-					symbol = getMovieClip(symbuol);
-					symbol.name = symbuol;
+					symbol = getMovieClip(symbolName);
+					symbol.name = symbolName;
 					this.testSymbolCache[key] = symbol;
 					return symbol;
 			}
@@ -1475,28 +1475,28 @@ namespace game.reels
 				symbolMiss++;
 
 				// set the default
-				string symbuol = "symbol_" + id + "_static";
+				string symbolName = "symbol_" + id + "_static";
 
 				output = new MovieClip();
 				switch (mode)
 				{
 					case SYMBOL_MODE_BLURRED:
-						var lilSwf = getMovieClip(symbuol);
-						var lilSwf2 = getMovieClip(symbuol);
+						var lilSwf = getMovieClip(symbolName);
+						var lilSwf2 = getMovieClip(symbolName);
 						output.addChild(lilSwf);
 						output.addChild(lilSwf2);
 
 						this.symbolCache[key] = getBakedMovieClip(id + "_" + mode, output, false);
 						break;
 					case SYMBOL_MODE_STATIC:
-						output = getMovieClip(symbuol);
-						output.name = symbuol;
+						output = getMovieClip(symbolName);
+						output.name = symbolName;
 						this.symbolCache[key] = output;
 						return output;
 					case SYMBOL_MODE_ANIMATED:
-						symbuol = "symbol_" + id;
-						output = getMovieClip(symbuol);
-						output.name = symbuol;
+						symbolName = "symbol_" + id;
+						output = getMovieClip(symbolName);
+						output.name = symbolName;
 						this.symbolCache[key] = getBakedMovieClip(id + "_" + mode, output, true);
 						break;
 				}
@@ -1773,8 +1773,8 @@ namespace game.reels
 			{
 				for (int i = 0; i < world.messageQueue.Count; i++)
 				{
-					Dictionary<string, object> obje = world.messageQueue[i];
-					if (obje["type"] == (object)messageType)
+					Dictionary<string, object> queuedMessage = world.messageQueue[i];
+					if (queuedMessage["type"] == (object)messageType)
 					{
 						return;
 					}
@@ -1783,9 +1783,9 @@ namespace game.reels
 
 			for (int i = 0; i < world.messageQueue.Count; i++)
 			{
-				Dictionary<string, object> obje = world.messageQueue[i];
+				Dictionary<string, object> queuedMessage = world.messageQueue[i];
 
-				if (obje["params"] == obj["params"])
+				if (queuedMessage["params"] == obj["params"])
 				{
 					return;
 				}
@@ -2508,14 +2508,14 @@ namespace game.reels
 		{
 			log("playing soundclip: 'game" + gameId + "/" + name + "'");
 
-			AudioClip dbvn = Resources.Load("audio/game" + gameId + "/" + name) as AudioClip;
+			AudioClip clip = Resources.Load("audio/game" + gameId + "/" + name) as AudioClip;
 
-			if (dbvn == null)
+			if (clip == null)
 			{
 				log("No such soundclip: 'game" + gameId + "/" + name + "'");
 			}
 
-			audio.clip = dbvn;
+			audio.clip = clip;
 			audio.volume = volume;
 			audio.mute = world.getSoundPlaying();
 			audio.Play();
@@ -2732,14 +2732,14 @@ namespace game.reels
 			int[] layout = this.winlineLayout[id];
 			for (var i = 0; i < matches; i++)
 			{
-				int struh = layout[i];
+				int rowId = layout[i];
 				var symbolId = winlineSymbols[i];
 
-				DisplayObject symbolGraphic = this.getSymbolGraphic(i, struh, symbolId, SYMBOL_MODE_ANIMATED);
+				DisplayObject symbolGraphic = this.getSymbolGraphic(i, rowId, symbolId, SYMBOL_MODE_ANIMATED);
 				this.winlines.addChild(symbolGraphic);
 
 				symbolGraphic.x = this.reelOriginX + i * this.reelWidth;
-				symbolGraphic.y = this.reelOriginY + struh * this.reelHeight;
+				symbolGraphic.y = this.reelOriginY + rowId * this.reelHeight;
 
 				var matcherValue = this.matchValueReel;
 
@@ -2984,7 +2984,7 @@ namespace game.reels
 
 				if (state == STATE_DISPLAY_JACKPOT || state == STATE_DISPLAY_SPAGETTI || state == STATE_DISPLAY_WINLINES || this.getBonusPicked())
 				{
-					param["win_amount"] = getWindDisplay(this.currentGameState.getTotalWin(this.getBonusPicked()), (int)PDTime.getTime(PDTime.TIME_MILLISECONDS) - winDisplayTime, 1800);
+					param["win_amount"] = getWinDisplay(this.currentGameState.getTotalWin(this.getBonusPicked()), (int)PDTime.getTime(PDTime.TIME_MILLISECONDS) - winDisplayTime, 1800);
 				}
 				else
 				{
