@@ -256,8 +256,7 @@ namespace game
 
 		public int getGameSpins()
 		{
-			int spins = TrackingStore.getCounter("game_" + selectedGame + "_spins");
-			return spins;
+			return TrackingStore.getCounter("game_" + selectedGame + "_spins");
 		}
 
 		public virtual void onBillingResult(string sku, bool complete, string message, object payload = null)
@@ -429,8 +428,7 @@ namespace game
 					LEVEL_TABLE.Add(int.Parse((string)level["xp"]));
 					Dictionary<string, object> rewards = new Dictionary<string, object>();
 					rewards.Add("coins", level["coins"]);
-					object maxbet = level["maxbet"];
-					rewards.Add("maxbet", maxbet);
+					rewards.Add("maxbet", level["maxbet"]);
 					rewards.Add("trinket", level["trinket"]);
 					LEVEL_REWARD.Add(rewards);
 				}
@@ -739,8 +737,7 @@ namespace game
 			{
 				return 0;
 			}
-			int betx = int.Parse((string)LEVEL_REWARD[Inventory.getCount(4)]["maxbet"]);
-			return betx;
+			return int.Parse((string)LEVEL_REWARD[Inventory.getCount(ITEM_LEVEL)]["maxbet"]);
 		}
 
 		/*
@@ -899,8 +896,7 @@ namespace game
 			}
 			Dictionary<string, object> info = getChallengeInfo(type, game);
 
-			int value = int.Parse((string)info["value" + rank]);
-			return value;
+			return int.Parse((string)info["value" + rank]);
 		}
 
 		public List<Dictionary<string, object>> getChallengeList(int game)
@@ -980,9 +976,7 @@ namespace game
 			// 10 and 25 and value 16 this is 6/15 = 0.4.
 			int range = nextThreshold - newThreshold;
 			int progress = value - newThreshold;
-			float calc = (float)progress / (float)range;
-
-			return calc;
+			return (float)progress / range;
 		}
 
 		public bool updateChallenge(string type, int game, int amount)
