@@ -71,7 +71,7 @@ namespace library.render
 			}
 			
 			if( spriteDict.ContainsKey(name) ){
-				return spriteDict[name] as Sprite;
+				return spriteDict[name];
 			}
 			
 			// Missing names fall back to a default sprite rather than null, so callers always get
@@ -96,7 +96,7 @@ namespace library.render
 		
 		public Rect getTextureBounds(string name)
 		{
-			Sprite s = GetSprite(name) as Sprite;
+			Sprite s = GetSprite(name);
 			if( s != null ){
 				return s.rect;
 			}
@@ -185,10 +185,8 @@ namespace library.render
 				yc *= -bounds.height;
 				
 				int vertoffset = i*4;
-				// Each quad has four vertices and six indices; the names are swapped, trioffset
-				// being the vertex offset and uvoffset the index offset.
-				int trioffset = i*4;
-				int uvoffset = i*6;
+				// Each quad has four vertices and six indices.
+				int trioffset = i*6;
 				
 				//add the uv coordinates in for this part of the mesh.
 				uvs[vertoffset]   = new Vector2(toppixel,leftpixel);
@@ -197,19 +195,19 @@ namespace library.render
 				uvs[vertoffset+3] = new Vector2(rightpixel,leftpixel);
 				
 				//add in the triangle indexes.
-				triangles[uvoffset]   = 0+trioffset;
-				triangles[uvoffset+1] = 1+trioffset;
-				triangles[uvoffset+2] = 2+trioffset;
-				triangles[uvoffset+3] = 0+trioffset;
-				triangles[uvoffset+4] = 2+trioffset;
-				triangles[uvoffset+5] = 3+trioffset;
+				triangles[trioffset]   = 0+vertoffset;
+				triangles[trioffset+1] = 1+vertoffset;
+				triangles[trioffset+2] = 2+vertoffset;
+				triangles[trioffset+3] = 0+vertoffset;
+				triangles[trioffset+4] = 2+vertoffset;
+				triangles[trioffset+5] = 3+vertoffset;
 				
 				//transform the verts by the transformation matrixes provided.
 				Matrix4x4 transform = transforms[i];
-				verts[trioffset] = transform.MultiplyPoint( new Vector3( xc, yc, 0 ) );
-				verts[trioffset+1] = transform.MultiplyPoint( new Vector3( xc, yc + bounds.height, 0 ) );
-				verts[trioffset+2] = transform.MultiplyPoint( new Vector3( xc + bounds.width, yc + bounds.height, 0 ) );
-				verts[trioffset+3] = transform.MultiplyPoint( new Vector3( xc + bounds.width, yc, 0 ) );
+				verts[vertoffset] = transform.MultiplyPoint( new Vector3( xc, yc, 0 ) );
+				verts[vertoffset+1] = transform.MultiplyPoint( new Vector3( xc, yc + bounds.height, 0 ) );
+				verts[vertoffset+2] = transform.MultiplyPoint( new Vector3( xc + bounds.width, yc + bounds.height, 0 ) );
+				verts[vertoffset+3] = transform.MultiplyPoint( new Vector3( xc + bounds.width, yc, 0 ) );
 			}
 			
 			Mesh mesh = new Mesh();
