@@ -47,7 +47,7 @@ public class DataStorer
 			
             saveCounter++;
             Debug.Log("SAVECOUNTER: " + saveCounter);
-			eData.saveCounter = (int) saveCounter;
+			eData.saveCounter = saveCounter;
 			
 			XmlSerializer ser = new XmlSerializer(typeof(EncodedPlayerData)); 
 			

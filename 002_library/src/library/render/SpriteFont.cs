@@ -65,7 +65,7 @@ namespace library.render
 			buildTextFromInt(score, parent, offset+new Vector3(x.sprite.bounds.size.x/2f + x.sprite.bounds.size.x/3f,0.01f,0f), TextType.score, standardscale, true);
 		}
 		
-		public void buildTextFromInt(int value, Transform parent, Vector3 pos, TextType textType, float localscale = 1, bool keep = false, bool centerText = false)
+		public void buildTextFromInt(int value, Transform parent, Vector3 pos, TextType textType, float localscale = standardscale, bool keep = false, bool centerText = false)
 		{			
 			//message it out as a string.
 			string val = value.ToString();
@@ -115,7 +115,6 @@ namespace library.render
 					spriteContainer.Add(letter);
 				}
 				
-				// === NEW === Commas in scores ===
 				if((val.Length-i)%3 == 0 && i > 0 && addComma){
 					//add a comma in the score.
 					GameObject comma = new GameObject("value_,");

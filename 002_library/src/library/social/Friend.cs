@@ -432,7 +432,7 @@ namespace library.social
 		
 		public bool canPerformAction(string action, int cooldown = 86400)
 		{
-			return ((long)GameHandler.getWallTime(false) - getActionTime(action)) >= cooldown;
+			return (GameHandler.getWallTime(false) - getActionTime(action)) >= cooldown;
 		}
 	
 		public bool hasPerformedAction(string action)
