@@ -14,12 +14,12 @@ using Xunit;
 
 namespace tests
 {
-	/* the library's own jobs, used the way a caller of the library uses them */
-	public class LocalFileJobTests : IDisposable
+	/* the library's own features, used the way a caller of the library uses them */
+	public class LocalFileTests : IDisposable
 	{
-		private string folder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+		private string folder = Path.Combine(Path.GetTempPath(), "library-" + Guid.NewGuid().ToString("N"));
 
-		public LocalFileJobTests()
+		public LocalFileTests()
 		{
 			// DataStorer reads the folder once, the first time it is used
 			Application.persistentDataPath = folder;
@@ -51,7 +51,7 @@ namespace tests
 		}
 	}
 
-	public class PurchaseJobTests : IDisposable
+	public class PurchaseTests : IDisposable
 	{
 		/* a caller's purchase manager: platform, product ids and default prices in cents */
 		private class Store : PurchaseManager
@@ -155,7 +155,7 @@ namespace tests
 		}
 	}
 
-	public class AdJobTests : IDisposable
+	public class AdTests : IDisposable
 	{
 		/* a caller's ad manager: every provider's settings, the priority list from test data */
 		private class Ads : AdProviderManager
@@ -164,7 +164,7 @@ namespace tests
 
 			public Ads(string list)
 			{
-				priorityListUrl = new Uri(Wait.data("jobs/" + list)).AbsoluteUri;
+				priorityListUrl = new Uri(Wait.data("library/" + list)).AbsoluteUri;
 				sponsorPayAppId = "sp-app";
 				sponsorPayUserId = "player";
 				sponsorPaySecurityToken = "sp-token";
@@ -202,7 +202,7 @@ namespace tests
 
 		private GoogleAnalyticsV3 analytics = new GameObject("analytics").AddComponent<GoogleAnalyticsV3>();
 
-		public AdJobTests()
+		public AdTests()
 		{
 			EventManager.getInstance().setGoogleAnalytics(analytics);
 		}
@@ -303,7 +303,7 @@ namespace tests
 		}
 	}
 
-	public class FriendJobTests
+	public class FriendTests
 	{
 		private static Friend friend(string json, bool isMe = false, bool isGamer = true)
 		{
@@ -365,7 +365,7 @@ namespace tests
 		[Fact]
 		public void profilePictureArrivesFromItsAddress()
 		{
-			string url = new Uri(Wait.data("jobs/face.png")).AbsoluteUri;
+			string url = new Uri(Wait.data("library/face.png")).AbsoluteUri;
 			Friend dee = friend("{\"name\":\"Dee\",\"url\":\"" + url + "\"}");
 			GameObject panel = new GameObject("panel");
 			Assert.True(Wait.until(() => dee.getProfilePicture(panel.transform) != null));
@@ -377,11 +377,11 @@ namespace tests
 		}
 	}
 
-	public class SpriteJobTests
+	public class SpriteTests
 	{
 		private List<string> completed = new List<string>();
 
-		public SpriteJobTests()
+		public SpriteTests()
 		{
 			EngineLoop.reset();
 			Resources.root = Wait.data("");
@@ -390,8 +390,8 @@ namespace tests
 		private AnimationSequence sequence(string name, AnimationSequence.PlayMode mode, int repeats)
 		{
 			AnimationSequence seq = new GameObject(name).AddComponent<AnimationSequence>();
-			seq.animData = (TextAsset)Resources.Load("jobs/anim");
-			seq.sprites = new SpriteCollection("jobs/sheet");
+			seq.animData = (TextAsset)Resources.Load("library/anim");
+			seq.sprites = new SpriteCollection("library/sheet");
 			seq.fps = 1;
 			seq.repeats = repeats;
 			seq.play(mode);
@@ -451,7 +451,7 @@ namespace tests
 		{
 			// as the engine restores a saved collection: no constructor, only the saved sheet name
 			SpriteCollection restored = (SpriteCollection)RuntimeHelpers.GetUninitializedObject(typeof(SpriteCollection));
-			restored._sheetName = "jobs/sheet";
+			restored._sheetName = "library/sheet";
 			Assert.True(restored.containsSprite("star::1"));
 		}
 
@@ -495,7 +495,7 @@ namespace tests
 		[Fact]
 		public void spriteFontPlacesDigitsWithACommaAndCentresThem()
 		{
-			SpriteFont font = new SpriteFont(new SpriteCollection("jobs/sheet"));
+			SpriteFont font = new SpriteFont(new SpriteCollection("library/sheet"));
 			Transform score = new GameObject("score").transform;
 			font.buildScoreText(score, 12345);
 			string names = "";
@@ -520,7 +520,7 @@ namespace tests
 		}
 	}
 
-	public class AlertJobTests
+	public class AlertTests
 	{
 		private class Listener : IEventListener
 		{
